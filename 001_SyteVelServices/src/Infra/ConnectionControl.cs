@@ -1,0 +1,162 @@
+using SyteVel.Services.Domain;
+using LinqToDB.Configuration;
+using LinqToDB.Data;
+
+namespace SyteVel.Services.Infra
+{
+	/// <summary>
+	/// IConnectionControl
+	/// </summary>
+	public sealed class ConnectionControl(IDbConnectionString dbConnectionString) : IConnectionControl
+	{
+		private DataConnectionTransaction _transactionScope;
+		private ContextoDoBanco _dbConnection;
+		private readonly IDbConnectionString _dbConnectionString = dbConnectionString;
+		private int _referenceCount;
+
+		private object LockObject { get; } = new object();
+		private bool _inTransaction = false;
+
+		public IConnectionControl StartTrans(string dbName = null)
+		{
+			lock (LockObject)
+			{
+				AddRef();
+
+				if (_transactionScope == null)
+				{
+					_dbConnection = DataConnection(dbName);
+					_transactionScope = _dbConnection.BeginTransaction();
+				}
+
+				_inTransaction = true;
+				return this;
+			}
+		}
+
+		private void AddRef()
+		{
+			_referenceCount++;
+		}
+
+		private void DeRef()
+		{
+			lock (LockObject)
+			{
+				_referenceCount--;
+
+				if (_referenceCount != 0)
+					return;
+
+				if (_inTransaction)
+					RollBack();
+			}
+		}
+
+		public void Complete()
+		{
+			lock (LockObject)
+			{
+				if (_referenceCount > 1)
+					return;
+
+				_inTransaction = false;
+				_transactionScope?.Commit();
+				_transactionScope?.Dispose();
+
+				_dbConnection?.Dispose();
+				_dbConnection = null;
+				_transactionScope = null;
+			}
+		}
+
+		private ContextoDoBanco GetNewConnection(string dbName)
+		{
+			var conn_builder = new LinqToDBConnectionOptionsBuilder();
+			var dbConnectionString = GetDbConnectionStringBy(dbName);
+			ConfigureDbConnection(conn_builder, dbConnectionString);
+			return new ContextoDoBanco(conn_builder.Build<ContextoDoBanco>(), dbConnectionString);
+		}
+
+		private static void ConfigureDbConnection(LinqToDBConnectionOptionsBuilder connBuilder, IDbConnectionString dbConnectionString)
+		{
+			if (dbConnectionString.IsHana())
+			{
+				connBuilder.UseConnectionString("SapHana.Odbc", dbConnectionString.ConnectionString);
+			}
+			else
+			{
+				connBuilder.UseSqlServer(dbConnectionString.ConnectionString);
+			}
+		}
+
+		private IDbConnectionString GetDbConnectionStringBy(string dbName)
+		{
+			var connectionString = new DbConnectionString
+			{
+				DBProvider = _dbConnectionString.DBProvider,
+				DBUser = _dbConnectionString.DBUser,
+				DBName = (dbName ?? _dbConnectionString.DBName),
+				DBPassword = _dbConnectionString.DBPassword,
+				DBHost = _dbConnectionString.DBHost,
+				SAPHost = _dbConnectionString.SAPHost,
+				SAPUserName = _dbConnectionString.SAPUserName,
+				SAPUserPassword = _dbConnectionString.SAPUserPassword,
+				InstanceName = _dbConnectionString.InstanceName
+			};
+
+			return connectionString;
+		}
+
+		public ContextoDoBanco DataConnection(string dbName = null)
+		{
+			if (_dbConnection == null) _dbConnection = GetNewConnection(dbName);
+			if (string.IsNullOrWhiteSpace(dbName) || string.Equals(_dbConnection.Connection.Database, dbName, StringComparison.InvariantCultureIgnoreCase))
+			{
+				return _dbConnection;
+			}
+			else
+			{
+				_dbConnection.Connection.ChangeDatabase(dbName);
+				return _dbConnection;
+			}
+		}
+
+		public void RollBack()
+		{
+			_transactionScope?.Rollback();
+			_transactionScope?.Dispose();
+			_transactionScope = null;
+			_inTransaction = false;
+			_dbConnection?.Dispose();
+			_dbConnection = null;
+		}
+
+		public void Dispose() => Dispose(true);
+
+		/// <summary>
+		/// Releases the connection before closing the session.
+		/// </summary>
+		/// <param name="disposing"></param>
+		private void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				DeRef();
+			}
+		}
+
+        public ContextoDoBanco GetConnectionBy(IDbConnectionString dbConnectionString)
+        {
+			var conn_builder = new LinqToDBConnectionOptionsBuilder();
+			ConfigureDbConnection(conn_builder, dbConnectionString);
+			var result = new ContextoDoBanco(conn_builder.Build<ContextoDoBanco>(), dbConnectionString);
+			return result;
+		}
+
+		~ConnectionControl()
+		{
+			Dispose(false);
+		}
+	}
+}
