@@ -4,6 +4,7 @@ using SyteVel.Services.Domain.Enums;
 using SyteVel.Services.Domain.Models;
 using SyteVel.Services.Domain.Repositories;
 using SyteVel.Services.Domain.Requests;
+using SyteVel.Services.Extentions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -98,7 +99,7 @@ namespace SyteVel.Services.Controllers
                 .Select(x => new ComboItem
                 {
                     Codigo = x.ID.ToString(),
-                    Descricao = x.ID.GetDescription()
+                    Descricao = x.ID.GetEnumDescription()
                 })
                 .ToList();
 

@@ -13,7 +13,7 @@ namespace SyteVel.Services.Domain
         const string QueryGetdateForSql = "SELECT SYSDATETIME() data ";
 
         public IDbConnectionString DbConnectionString { get; set; }
-        public ContextoDoBanco(LinqToDBConnectionOptions<ContextoDoBanco> options, IDbConnectionString dbConnectionString) : base(options)
+        public ContextoDoBanco(DataOptions options, IDbConnectionString dbConnectionString) : base(options)
         {
             // Any provider name without "SapHana" is treated as SQL Server.
             IsHana = DataProvider.Name.Contains("SapHana");
@@ -29,7 +29,7 @@ namespace SyteVel.Services.Domain
         public DateTime GetServerDate()
         {
             // Both queries alias the column as "data" so it binds to Data.data.
-            return ((object)Query<Data>(IsHana ? QueryGetdateForHana : QueryGetdateForSql).FirstOrDefault().data).To<DateTime>();
+            return ((object)this.Query<Data>(IsHana ? QueryGetdateForHana : QueryGetdateForSql).FirstOrDefault().data).To<DateTime>();
         }
 
         public class Data

@@ -8,13 +8,13 @@ namespace SyteVel.Services.Domain
         {
             get
             {
-                // Any provider other than Sql, Hana1 or Hana2 throws when the string is read.
+                // Any provider other than SqlServer, Hana or Hana2 throws when the string is read.
                 switch ((ServiceProviderEnum)DBProvider)
                 {
-                    case ServiceProviderEnum.Sql:
+                    case ServiceProviderEnum.SqlServer:
                         return GetSqlServerConnectionString();
 
-                    case ServiceProviderEnum.Hana1:
+                    case ServiceProviderEnum.Hana:
                     case ServiceProviderEnum.Hana2:
                         return GetHanaOdbcConnectionString();
 
@@ -56,6 +56,7 @@ namespace SyteVel.Services.Domain
         public int ConfigStatus { get; set; }
         public string SAPHost { get; set; }
         public string InstanceName { get; set; }
+        public string SLDServer { get; set; }
 
         public bool IsHana()
         {

@@ -1,5 +1,6 @@
 using System.Security.Authentication;
 using System.Security.Claims;
+using SyteVel.Client.ServicesConnection;
 using SyteVel.Services.Domain.Exceptions;
 using SyteVel.Services.Domain.Security;
 

@@ -1,5 +1,5 @@
 using SyteVel.Services.Domain;
-using LinqToDB.Configuration;
+using LinqToDB;
 using LinqToDB.Data;
 
 namespace SyteVel.Services.Infra
@@ -72,21 +72,19 @@ namespace SyteVel.Services.Infra
 
 		private ContextoDoBanco GetNewConnection(string dbName)
 		{
-			var conn_builder = new LinqToDBConnectionOptionsBuilder();
 			var dbConnectionString = GetDbConnectionStringBy(dbName);
-			ConfigureDbConnection(conn_builder, dbConnectionString);
-			return new ContextoDoBanco(conn_builder.Build<ContextoDoBanco>(), dbConnectionString);
+			return new ContextoDoBanco(ConfigureDbConnection(new DataOptions(), dbConnectionString), dbConnectionString);
 		}
 
-		private static void ConfigureDbConnection(LinqToDBConnectionOptionsBuilder connBuilder, IDbConnectionString dbConnectionString)
+		private static DataOptions ConfigureDbConnection(DataOptions connBuilder, IDbConnectionString dbConnectionString)
 		{
 			if (dbConnectionString.IsHana())
 			{
-				connBuilder.UseConnectionString("SapHana.Odbc", dbConnectionString.ConnectionString);
+				return connBuilder.UseConnectionString("SapHana.Odbc", dbConnectionString.ConnectionString);
 			}
 			else
 			{
-				connBuilder.UseSqlServer(dbConnectionString.ConnectionString);
+				return connBuilder.UseSqlServer(dbConnectionString.ConnectionString);
 			}
 		}
 
@@ -148,9 +146,7 @@ namespace SyteVel.Services.Infra
 
         public ContextoDoBanco GetConnectionBy(IDbConnectionString dbConnectionString)
         {
-			var conn_builder = new LinqToDBConnectionOptionsBuilder();
-			ConfigureDbConnection(conn_builder, dbConnectionString);
-			var result = new ContextoDoBanco(conn_builder.Build<ContextoDoBanco>(), dbConnectionString);
+			var result = new ContextoDoBanco(ConfigureDbConnection(new DataOptions(), dbConnectionString), dbConnectionString);
 			return result;
 		}
 

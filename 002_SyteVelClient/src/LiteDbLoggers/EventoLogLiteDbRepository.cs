@@ -66,7 +66,8 @@ namespace SyteVel.Client.LiteDbLoggers
                         var col = db.GetCollection<EventoLog>();
 
                         col.Insert(eventoLog);
-                        _serviceLiteDbRepositorio.Atualizar(service);
+                        // A log database of no service (the admin's own, or one whose service was removed) has no counter to keep.
+                        if (service != null) _serviceLiteDbRepositorio.Atualizar(service);
                         break;
                     }
 

@@ -64,6 +64,8 @@ namespace SyteVel.Client.ServicesConnection
         }
 
         public bool ServiceLayerNaoDisponivel { get; set; }
+        public bool NaoUsarConexaoComSap { get; set; }
+        public string SLDServer { get; set; } = null;
 
     }
 

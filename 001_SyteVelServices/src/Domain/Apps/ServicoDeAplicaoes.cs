@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Linq.Expressions;
+using SyteVel.Client.InfrasLiteDb;
 using SyteVel.Services.Domain.Repositories;
 using SyteVel.Services.Domain.Requests;
 using LiteDB;
@@ -19,7 +20,7 @@ namespace SyteVel.Services.Domain.Apps
 
         public List<Aplicacao> ObterSomenteAppNameLocais()
         {
-            using var database = LiteDbHelper.GetDatabase();
+            using var database = new InfraLiteDb().GetDatabase();
             var col = database.GetCollection<Aplicacao>();
             var applications = col.Query().ToList();
             return applications;
@@ -28,7 +29,7 @@ namespace SyteVel.Services.Domain.Apps
         // Obtém aplicações do banco local
         public List<Aplicacao> ObterAplicacoes(ServiceFilters filters)
         {
-            using var database = LiteDbHelper.GetDatabase();
+            using var database = new InfraLiteDb().GetDatabase();
             var col = database.GetCollection<Aplicacao>();
 
             var applications = col.Query().ToList();
@@ -37,7 +38,7 @@ namespace SyteVel.Services.Domain.Apps
 
         public List<Aplicacao> ObterAplicacoesInstaladas()
         {
-            using var database = LiteDbHelper.GetDatabase();
+            using var database = new InfraLiteDb().GetDatabase();
             var col = database.GetCollection<Aplicacao>();
             var versoesInstaladas = database
                 .GetCollection<AplicacaoVersao>()
@@ -53,7 +54,7 @@ namespace SyteVel.Services.Domain.Apps
         // Obtém versões do banco local
         public List<AplicacaoVersao> ObterVersoesInstaladas(string appName, FiltroAppVersao? filtros = null)
         {
-            using var database = LiteDbHelper.GetDatabase();
+            using var database = new InfraLiteDb().GetDatabase();
             Expression<Func<AplicacaoVersao, bool>> pWhere = s => !s.Locked;
 
             if (appName != "undefined")
@@ -94,7 +95,7 @@ namespace SyteVel.Services.Domain.Apps
 
         private List<AplicacaoVersao> AtualizaVersoesAplicacao(List<Aplicacao> aplicacoes)
         {
-            using var database = LiteDbHelper.GetDatabase();
+            using var database = new InfraLiteDb().GetDatabase();
             //Buscando as versoes mais atuais do banco de dados
             var colAppVersao = database.GetCollection<AplicacaoVersao>();
             var versoesAtualizadas = new List<AplicacaoVersao>();
@@ -136,7 +137,7 @@ namespace SyteVel.Services.Domain.Apps
 
         private List<Aplicacao> AtualizaAplicacao(string appName)
         {
-            using var database = LiteDbHelper.GetDatabase();
+            using var database = new InfraLiteDb().GetDatabase();
 
             //Buscando a versão mais antiga do banco de dados
             var col = database.GetCollection<Aplicacao>();
@@ -181,7 +182,7 @@ namespace SyteVel.Services.Domain.Apps
 
         public List<AplicacaoServico> ObterServicos(string appName, string appVersion)
         {
-            using var database = LiteDbHelper.GetDatabase();
+            using var database = new InfraLiteDb().GetDatabase();
             var servicos = database.GetCollection<AplicacaoVersao>()
                 .Query()
                 .Where(x => x.AppName == appName && x.Locked == false && x.AppVersion == appVersion)
@@ -198,7 +199,7 @@ namespace SyteVel.Services.Domain.Apps
 
         public AplicacaoServico ObterServicoAplicacaoPorId(string appName, string appVersion, string appServiceId)
         {
-            using var database = LiteDbHelper.GetDatabase();
+            using var database = new InfraLiteDb().GetDatabase();
             var servico = database.GetCollection<AplicacaoVersao>()
                 .Query()
                 .Where(x => x.AppName == appName && x.Locked == false && x.AppVersion == appVersion)
@@ -211,7 +212,7 @@ namespace SyteVel.Services.Domain.Apps
 
         public async Task DownloadVersao(AplicacaoVersao aplicacaoVersao)
         {
-            using var db = LiteDbHelper.GetDatabase();
+            using var db = new InfraLiteDb().GetDatabase();
             var app = db.GetCollection<AplicacaoVersao>();
             var aplicacaoDoBanco = app.FindById(aplicacaoVersao.Id);
             aplicacaoDoBanco.AppStatus = AplicacaoStatusEnum.Downloading;
@@ -235,7 +236,7 @@ namespace SyteVel.Services.Domain.Apps
 
         public async Task InstalarVersao(AplicacaoVersao aplicacaoVersao)
         {
-            using var db = LiteDbHelper.GetDatabase();
+            using var db = new InfraLiteDb().GetDatabase();
             var app = db.GetCollection<AplicacaoVersao>();
             var aplicacaoDoBanco = app.FindById(aplicacaoVersao.Id);
             await _servicoDeVersaoApp.Instalar(aplicacaoDoBanco);
@@ -245,7 +246,7 @@ namespace SyteVel.Services.Domain.Apps
 
         public async Task DesinstalarVersao(AplicacaoVersao aplicacaoVersao)
         {
-            using var db = LiteDbHelper.GetDatabase();
+            using var db = new InfraLiteDb().GetDatabase();
             var app = db.GetCollection<AplicacaoVersao>();
             var aplicacaoDoBanco = app.FindById(aplicacaoVersao.Id);
             await _servicoDeVersaoApp.Desinstalar(aplicacaoDoBanco);

@@ -11,7 +11,6 @@ using SyteVel.Client.InfrasLiteDb;
 using SyteVel.Client.ServicesConnection;
 using SyteVel.Services.Domain.Enums;
 using SyteVel.Services.Domain.Extensions.LiteDbQueries;
-using SyteVel.Services.Domain.Interfaces;
 using SyteVel.Services.Domain.Requests;
 using SyteVel.Services.Domain.Sbo;
 using SyteVel.Services.Domain.Security;

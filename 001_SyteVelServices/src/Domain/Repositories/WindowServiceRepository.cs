@@ -1,10 +1,8 @@
 using FluentValidation;
 using SyteVel.Client;
-using SyteVel.Client.Apps;
 using SyteVel.Client.InfrasLiteDb;
 using SyteVel.Client.LiteDbLoggers;
 using SyteVel.Client.ServicesConnection;
-using SyteVel.Services.Client.ServicesConnection;
 using SyteVel.Services.Domain.Apps;
 using SyteVel.Services.Domain.Dtos;
 using SyteVel.Services.Domain.Enums;
@@ -14,7 +12,6 @@ using SyteVel.Services.Domain.Models;
 using SyteVel.Services.Domain.Requests;
 using SyteVel.Services.Domain.Security;
 using SyteVel.Services.Extentions;
-using MeldeVel.Infra.Tipos.Extensoes;
 using LiteDB;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
@@ -94,7 +91,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     public List<SyteVel.Client.ServicesConnection.Service> GetAll(ServiceFilters filters)
     {
-      using (LiteDatabase database = LiteDbHelper.GetDatabase())
+      using (LiteDatabase database = new InfraLiteDb().GetDatabase())
       {
         ILiteCollection<SyteVel.Client.ServicesConnection.Service> collection = database.GetCollection<SyteVel.Client.ServicesConnection.Service>();
         ILiteQueryable<SyteVel.Client.ServicesConnection.Service> source = collection.Query();
@@ -224,7 +221,7 @@ namespace SyteVel.Services.Domain.Repositories
     {
       // A new logger factory is built per call so each entry goes to the log database of this
       // particular service.
-      ILoggerFactory loggerFactory = LoggerFactory.Create((Action<ILoggingBuilder>) (c => c.AddDbLiteProvider<EventoLogLiteDbRepository>(new EventoLogLiteDbRepository(service.BancoDadosLog), LogLevel.Debug)));
+      ILoggerFactory loggerFactory = LoggerFactory.Create((Action<ILoggingBuilder>) (c => c.AddDbLiteProvider<EventoLogLiteDbRepository>(new EventoLogLiteDbRepository(service.BancoDadosLog, this._serviceLiteDbRepositorio), LogLevel.Debug)));
       ILogger<WindowServiceRepository> logger = LoggerFactoryExtensions.CreateLogger<WindowServiceRepository>(loggerFactory);
       if (exception != null)
         LoggerExtensions.LogError((ILogger) logger, exception, mensagem, Array.Empty<object>());
@@ -299,9 +296,9 @@ namespace SyteVel.Services.Domain.Repositories
     {
       switch (service.InitializationTypeEnum)
       {
-        case InitializationServiceTypeEnum.Manual:
+        case InitializationServiceTypeEnum.MANUAL:
           return " start=demand ";
-        case InitializationServiceTypeEnum.Automatic:
+        case InitializationServiceTypeEnum.AUTOMATIC:
           return " start=auto ";
         default:
           throw new NotSupportedException($"Tipo de inicialização [{service.InitializationTypeEnum}] não suportado!");
@@ -402,7 +399,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     private string GetLogName(SyteVel.Client.ServicesConnection.Service service)
     {
-      using (LiteDatabase database = LiteDbHelper.GetDatabase())
+      using (LiteDatabase database = new InfraLiteDb().GetDatabase())
       {
         ILiteCollection<AplicacaoVersao> collection = database.GetCollection<AplicacaoVersao>();
         AplicacaoVersao aplicacaoVersao = collection.Find((Expression<Func<AplicacaoVersao, bool>>) (s => s.AppName == service.AppName && s.AppVersion == service.AppVersion)).FirstOrDefault<AplicacaoVersao>();
@@ -469,7 +466,7 @@ namespace SyteVel.Services.Domain.Repositories
       this.CriarLog(service, "Serviço " + service.Name + " [CRIADO]");
     }
 
-    private static void AuthenticateUserOnAdd(SyteVel.Client.ServicesConnection.Service service)
+    private void AuthenticateUserOnAdd(SyteVel.Client.ServicesConnection.Service service)
     {
       if (!service.EnableLogonWithCredentials)
         return;
@@ -549,7 +546,7 @@ namespace SyteVel.Services.Domain.Repositories
     public List<EventoLog> GetLog(string id, FiltroEventoLog filtros)
     {
       SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
-      ILiteQueryable<EventoLog> withFilters = WindowServiceRepository.GetQueryLogWithFilters(filtros, byId);
+      ILiteQueryable<EventoLog> withFilters = this.GetQueryLogWithFilters(filtros, byId);
       // A missing or non-positive Limite returns every entry, newest first; otherwise only that
       // many of the newest.
       List<EventoLog> list = (filtros.Limite ?? 0) <= 0 ? ((ILiteQueryableResult<EventoLog>) withFilters.OrderByDescending<DateTime>((Expression<Func<EventoLog, DateTime>>) (x => x.CreatedTime))).ToList() : ((ILiteQueryableResult<EventoLog>) withFilters.OrderByDescending<DateTime>((Expression<Func<EventoLog, DateTime>>) (x => x.CreatedTime))).Limit(filtros.Limite.GetValueOrDefault()).ToList();
@@ -559,11 +556,11 @@ namespace SyteVel.Services.Domain.Repositories
       return list;
     }
 
-    private static ILiteQueryable<EventoLog> GetQueryLogWithFilters(
+    private ILiteQueryable<EventoLog> GetQueryLogWithFilters(
       FiltroEventoLog filtros,
       SyteVel.Client.ServicesConnection.Service service)
     {
-      ILiteQueryable<EventoLog> queryable = new EventoLogLiteDbRepository(service.BancoDadosLog).ObterQuery();
+      ILiteQueryable<EventoLog> queryable = new EventoLogLiteDbRepository(service.BancoDadosLog, this._serviceLiteDbRepositorio).ObterQuery();
       if (!string.IsNullOrEmpty(filtros.Nivel))
         queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.LogLevel == filtros.Nivel));
       if (!string.IsNullOrEmpty(filtros.Mensagem))
@@ -626,9 +623,9 @@ namespace SyteVel.Services.Domain.Repositories
       this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(byId, "updateVersion");
     }
 
-    public byte[] ExportLog(SyteVel.Client.ServicesConnection.Service service, string type)
+    public byte[] ExportLog(SyteVel.Client.ServicesConnection.Service service, string type, FiltroEventoLog filtros)
     {
-      List<EventoLog> log = this.GetLog(service.Id, new FiltroEventoLog());
+      List<EventoLog> log = this.GetLog(service.Id, filtros);
       if (log == null || !log.Any<EventoLog>())
       {
         string str = "Nenhum log encontrado para o serviço [" + service.Name + "]";

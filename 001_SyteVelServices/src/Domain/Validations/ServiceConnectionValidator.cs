@@ -1,5 +1,6 @@
 using System;
 using FluentValidation;
+using SyteVel.Client.InfrasLiteDb;
 using SyteVel.Services.Domain.Repositories;
 using SyteVel.Client.ServicesConnection;
 using LiteDB;
@@ -38,7 +39,7 @@ namespace SyteVel.Services.Domain.Validations
 
         private bool MustNotExistServices(ServiceConnection x)
         {
-            using (var conn = LiteDbHelper.GetDatabase())
+            using (var conn = new InfraLiteDb().GetDatabase())
             {
                 var services = conn.GetCollection<Service>();
 
@@ -81,7 +82,7 @@ namespace SyteVel.Services.Domain.Validations
             if (string.IsNullOrEmpty(arg.Name))
                 return true;
 
-            using (var conn = LiteDbHelper.GetDatabase())
+            using (var conn = new InfraLiteDb().GetDatabase())
             {
                 var communications = conn.GetCollection<ServiceConnection>();
 
