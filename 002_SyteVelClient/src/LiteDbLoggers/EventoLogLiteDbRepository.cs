@@ -41,7 +41,8 @@ namespace SyteVel.Client.LiteDbLoggers
 
         public override LiteDB.ILiteQueryable<EventoLog> ObterQuery()
         {
-            using (var db = _infraLiteDb.GetDatabase(CaminhoBanco))
+            // The query runs after this method returns, so the database stays open (shared mode opens the file per query).
+            var db = _infraLiteDb.GetDatabase(CaminhoBanco);
             {
                 var col = db.GetCollection<EventoLog>();
                 var logQuery = col.Query();

@@ -154,7 +154,8 @@ namespace SyteVel.Client.ServicesConnection
 
         public override ILiteQueryable<ServiceConnection> ObterQuery()
         {
-            using (var db = _infraLiteDb.GetDatabase(CaminhoBanco))
+            // The query runs after this method returns, so the database stays open (shared mode opens the file per query).
+            var db = _infraLiteDb.GetDatabase(CaminhoBanco);
             {
                 var col = db.GetCollection<ServiceConnection>();
                 var query = col.Query();

@@ -74,7 +74,8 @@ namespace SyteVel.Client.ServicesConnection
 
         public override ILiteQueryable<Service> ObterQuery()
         {
-            using (var db = _infraLiteDb.GetDatabase(CaminhoBanco))
+            // The query runs after this method returns, so the database stays open (shared mode opens the file per query).
+            var db = _infraLiteDb.GetDatabase(CaminhoBanco);
             {
                 var col = db.GetCollection<Service>();
                 var query = col.Query();
