@@ -165,7 +165,8 @@ namespace SyteVel.Services.Domain.Repositories
         {
           WindowStyle = ProcessWindowStyle.Hidden,
           UseShellExecute = true,
-          Verb = "runas"
+          // Elevation is a Windows shell verb; elsewhere the SC stand-in runs as it is.
+        Verb = OperatingSystem.IsWindows() ? "runas" : string.Empty
         };
         Process process = Process.Start(processStartInfo);
         // sc is launched elevated through the shell, so its exit code is not checked; failures
@@ -442,7 +443,8 @@ namespace SyteVel.Services.Domain.Repositories
       {
         WindowStyle = ProcessWindowStyle.Hidden,
         UseShellExecute = true,
-        Verb = "runas"
+        // Elevation is a Windows shell verb; elsewhere the SC stand-in runs as it is.
+        Verb = OperatingSystem.IsWindows() ? "runas" : string.Empty
       };
       Process process = Process.Start(processStartInfo);
       process.WaitForExit();
