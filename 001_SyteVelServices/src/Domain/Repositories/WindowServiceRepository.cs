@@ -166,7 +166,7 @@ namespace SyteVel.Services.Domain.Repositories
           WindowStyle = ProcessWindowStyle.Hidden,
           UseShellExecute = true,
           // Elevation is a Windows shell verb; elsewhere the SC stand-in runs as it is.
-        Verb = OperatingSystem.IsWindows() ? "runas" : string.Empty
+          Verb = OperatingSystem.IsWindows() ? "runas" : string.Empty
         };
         Process process = Process.Start(processStartInfo);
         // sc is launched elevated through the shell, so its exit code is not checked; failures
@@ -567,14 +567,16 @@ namespace SyteVel.Services.Domain.Repositories
         queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.LogLevel == filtros.Nivel));
       if (!string.IsNullOrEmpty(filtros.Mensagem))
         queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.Message.Contains(filtros.Mensagem)));
-      // Dates compare on the calendar day; the end date is extended by LastHour so the whole final
-      // day is included.
+      // Dates compare on the calendar day: from the start of the first day to the last moment (LastHour) of the
+      // final day. Both bounds are worked out here, so the LiteDB query compares stored times with plain values.
+      DateTime inicio = filtros.DataInicio.GetValueOrDefault().Date;
+      DateTime fim = filtros.DataFinal.GetValueOrDefault().LastHour();
       if (filtros.DataInicio.HasValue && filtros.DataFinal.HasValue)
-        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime.Date >= filtros.DataInicio && x.CreatedTime.Date <= filtros.DataFinal.Value.LastHour()));
+        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime >= inicio && x.CreatedTime <= fim));
       else if (filtros.DataInicio.HasValue)
-        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime.Date >= filtros.DataInicio));
+        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime >= inicio));
       else if (filtros.DataFinal.HasValue)
-        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime.Date <= filtros.DataFinal.Value.LastHour()));
+        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime <= fim));
       return queryable;
     }
 
