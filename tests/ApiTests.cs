@@ -16,6 +16,8 @@ namespace SyteVel.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "accounts"), "admin:Senha123:true\nuser:User123:false\n");
             Environment.SetEnvironmentVariable("SYTEVEL_WINDOWS_HOST", folder);
+            var sc = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/WindowsHost"));
+            Environment.SetEnvironmentVariable("PATH", $"{Environment.GetEnvironmentVariable("PATH")}:{sc}");
             _client = factory.CreateClient();
         }
 
@@ -38,6 +40,37 @@ namespace SyteVel.Tests
             request.Headers.Authorization = new("Bearer", token);
             var corpo = await (await _client.SendAsync(request)).Content.ReadAsStringAsync();
             Assert.Contains("Installed", CryptoHelper.DecryptString(corpo));
+        }
+
+        private async Task<HttpResponseMessage> Enviar(HttpMethod metodo, string rota, object corpo = null)
+        {
+            var login = await _client.PostAsJsonAsync("api-admin/Auth", new { usuario = "admin", senha = "Senha123" });
+            var request = new HttpRequestMessage(metodo, rota) { Content = corpo == null ? null : JsonContent.Create(corpo) };
+            request.Headers.Authorization = new("Bearer", (await login.Content.ReadFromJsonAsync<Dictionary<string, string>>())!["token"]);
+            return await _client.SendAsync(request);
+        }
+
+        [Fact]
+        public async Task Service_is_added_installed_started_stopped_and_uninstalled_on_the_windows_host()
+        {
+            var conexao = new ServiceConnection { Id = Guid.NewGuid().ToString(), Name = "conexao-" + Guid.NewGuid() };
+            new ServiceConnetionLiteDbRepositorio().Incluir(conexao);
+            var adicionado = await Enviar(HttpMethod.Post, "api-admin/Service", new { name = "svc-" + Guid.NewGuid(), serviceConnectionId = conexao.Id, appName = "App", appVersion = "1.0", appService = "svc" });
+            Assert.Equal(HttpStatusCode.Created, adicionado.StatusCode);
+            var id = adicionado.Headers.Location!.ToString();
+            // The screen sends back the service as GET gives it.
+            var servico = System.Text.Json.JsonDocument.Parse(CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/Service/{id}")).Content.ReadAsStringAsync())).RootElement;
+            var arquivo = Path.Combine(Environment.GetEnvironmentVariable("SYTEVEL_WINDOWS_HOST")!, "services", "INV_" + id);
+
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/instalar", servico)).StatusCode);
+            Assert.Contains("status=Stopped", File.ReadAllText(arquivo));
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/iniciar", servico)).StatusCode);
+            var lido = CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/Service/{id}")).Content.ReadAsStringAsync());
+            Assert.Contains("\"Status\":4", lido);
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/parar", servico)).StatusCode);
+            Assert.Contains("status=Stopped", File.ReadAllText(arquivo));
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/desinstalar", servico)).StatusCode);
+            Assert.False(File.Exists(arquivo));
         }
 
         [Fact]
