@@ -74,6 +74,40 @@ namespace SyteVel.Tests
         }
 
         [Fact]
+        public async Task ServiceConnection_is_tested_added_listed_updated_and_deleted_against_the_local_hana_replacement()
+        {
+            var nome = "hana-" + Guid.NewGuid();
+            var conexao = new Dictionary<string, object> { ["name"] = nome, ["dbUser"] = "sytevel", ["dbPassword"] = "errada", ["dbName"] = "SBODEMO", ["serverName"] = "localhost:30015",
+                ["dbProvider"] = 1, ["sapHost"] = "localhost", ["sapUserName"] = "manager", ["sapUserPassword"] = "1234", ["serviceLayer"] = "https://localhost:50000" };
+            var recusado = await Enviar(HttpMethod.Patch, "api-admin/ServiceConnection/testConnection", conexao);
+            Assert.Contains("banco de dados", await recusado.Content.ReadAsStringAsync());
+            conexao["dbPassword"] = "Senha123";
+            Assert.Equal(HttpStatusCode.OK, (await Enviar(HttpMethod.Patch, "api-admin/ServiceConnection/testConnection", conexao)).StatusCode);
+            var adicionado = await Enviar(HttpMethod.Post, "api-admin/ServiceConnection", conexao);
+            Assert.Equal(HttpStatusCode.Created, adicionado.StatusCode);
+            var id = adicionado.Headers.Location!.ToString();
+
+            var lista = CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/ServiceConnection?Nome={nome}&Servidor=localhost:30015&ProvedorDb=1")).Content.ReadAsStringAsync());
+            Assert.Contains(id, lista);
+            Assert.DoesNotContain("Senha123", lista);
+            Assert.DoesNotContain(id, CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/ServiceConnection?Nome={nome}&ProvedorDb=0")).Content.ReadAsStringAsync()));
+            Assert.Contains(nome, CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/ServiceConnection/{id}")).Content.ReadAsStringAsync()));
+
+            conexao["dbPassword"] = string.Empty;
+            conexao["sapUserPassword"] = string.Empty;
+            conexao["name"] = nome + "-2";
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/ServiceConnection/{id}", conexao)).StatusCode);
+            Assert.Contains(nome + "-2", CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/ServiceConnection/{id}")).Content.ReadAsStringAsync()));
+
+            var servicos = new ServiceLiteDbRepositorio();
+            var servico = new Service { Id = Guid.NewGuid().ToString(), ServiceConnectionId = id };
+            servicos.Incluir(servico);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Enviar(HttpMethod.Delete, $"api-admin/ServiceConnection/{id}")).StatusCode);
+            servicos.Remover(servico.Id);
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Delete, $"api-admin/ServiceConnection/{id}")).StatusCode);
+        }
+
+        [Fact]
         public void CryptoHelper_round_trip()
         {
             var cifrado = CryptoHelper.EncryptString("segredo");
