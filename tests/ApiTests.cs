@@ -1,7 +1,10 @@
 using System.Net;
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
+using SyteVel.Client.InfrasLiteDb;
 using SyteVel.Client.ServicesConnection;
+using SyteVel.Services.Domain;
+using SyteVel.Services.Domain.Apps;
 using Xunit;
 
 namespace SyteVel.Tests
@@ -9,6 +12,12 @@ namespace SyteVel.Tests
     public class ApiTests : IClassFixture<WebApplicationFactory<Program>>
     {
         private readonly HttpClient _client;
+        private static readonly Lazy<string> ServidorDeAplicacoes = new(() =>
+        {
+            var servidor = RemoteApps.ServidorDeAplicacoes.Criar(["--urls", "http://127.0.0.1:0"]);
+            servidor.StartAsync().Wait();
+            return servidor.Urls.First() + "/";
+        });
 
         public ApiTests(WebApplicationFactory<Program> factory)
         {
@@ -18,6 +27,7 @@ namespace SyteVel.Tests
             Environment.SetEnvironmentVariable("SYTEVEL_WINDOWS_HOST", folder);
             var sc = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/WindowsHost"));
             Environment.SetEnvironmentVariable("PATH", $"{Environment.GetEnvironmentVariable("PATH")}:{sc}");
+            Environment.SetEnvironmentVariable("ServicoDeAplicacoesRemotas", ServidorDeAplicacoes.Value);
             _client = factory.CreateClient();
         }
 
@@ -105,6 +115,46 @@ namespace SyteVel.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await Enviar(HttpMethod.Delete, $"api-admin/ServiceConnection/{id}")).StatusCode);
             servicos.Remover(servico.Id);
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Delete, $"api-admin/ServiceConnection/{id}")).StatusCode);
+        }
+
+        private async Task<string> Ler(string rota) => CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, rota)).Content.ReadAsStringAsync());
+
+        [Fact]
+        public async Task Apps_are_refreshed_from_the_remote_server_then_downloaded_installed_and_uninstalled()
+        {
+            using (var db = new InfraLiteDb().GetDatabase())
+            {
+                db.DropCollection(nameof(Aplicacao));
+                db.DropCollection(nameof(AplicacaoVersao));
+            }
+            Assert.Contains("true", await (await Enviar(HttpMethod.Get, "api-admin/Apps/refresh/Agente")).Content.ReadAsStringAsync());
+            Assert.Contains("false", await (await Enviar(HttpMethod.Get, "api-admin/Apps/refresh/Agente")).Content.ReadAsStringAsync());
+            Assert.Contains("Agente", await Ler("api-admin/Apps"));
+            Assert.Contains("agente-1.1", await Ler("api-admin/Apps/instaladas/Agente/versoes"));
+            Assert.DoesNotContain("agente-1.1", await Ler("api-admin/Apps/instaladas/Agente/versoes?AppVersion=1.0"));
+            Assert.Equal("[]", await Ler("api-admin/Apps/instaladas/Agente/versoes?AppStatus=Downloaded"));
+
+            var pasta = Path.GetDirectoryName(LiteDbConfiguration.GetWebAdminDatabasePath())!;
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Apps/download", new { id = "agente-1.0" })).StatusCode);
+            Assert.True(File.Exists(Path.Combine(pasta, "Downloads", "Agente", "1.0", "agente-1.0.zip")));
+            Assert.Contains("agente-1.0", await Ler("api-admin/Apps/instaladas/Agente/versoes?AppStatus=Downloaded"));
+
+            using (var db = new InfraLiteDb().GetDatabase())
+            {
+                var versoes = db.GetCollection<AplicacaoVersao>();
+                var versao = versoes.FindById("agente-1.1");
+                versao.FileHashMd5 = "0";
+                versoes.Update(versao);
+            }
+            Assert.Contains("Hash MD5", await (await Enviar(HttpMethod.Patch, "api-admin/Apps/download", new { id = "agente-1.1" })).Content.ReadAsStringAsync());
+            Assert.False(File.Exists(Path.Combine(pasta, "Downloads", "Agente", "1.1", "agente-1.1.zip")));
+
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Apps/instalar", new { id = "agente-1.0" })).StatusCode);
+            Assert.True(File.Exists(Path.Combine(pasta, "Apps", "Agente", "1.0", "leia-me.txt")));
+            Assert.Contains("Agente", await Ler("api-admin/Apps/instaladas"));
+            Assert.Contains("Agente.exe", await Ler("api-admin/Apps/instaladas/Agente/versoes/1.0/servicos"));
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Apps/desinstalar", new { id = "agente-1.0" })).StatusCode);
+            Assert.False(Directory.Exists(Path.Combine(pasta, "Apps", "Agente", "1.0")));
         }
 
         [Fact]
