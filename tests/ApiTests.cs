@@ -117,6 +117,54 @@ namespace SyteVel.Tests
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Delete, $"api-admin/ServiceConnection/{id}")).StatusCode);
         }
 
+        [Fact]
+        public async Task Service_logon_host_group_update_version_logs_and_delete()
+        {
+            var conexao = new ServiceConnection { Id = Guid.NewGuid().ToString(), Name = "conexao-" + Guid.NewGuid() };
+            new ServiceConnetionLiteDbRepositorio().Incluir(conexao);
+            var nome = "svc-" + Guid.NewGuid();
+            var id = (await Enviar(HttpMethod.Post, "api-admin/Service", new { name = nome + " 1.0", serviceConnectionId = conexao.Id, appName = "App", appVersion = "1.0", appService = "svc" })).Headers.Location!.ToString();
+            var arquivo = Path.Combine(Environment.GetEnvironmentVariable("SYTEVEL_WINDOWS_HOST")!, "services", "INV_" + id);
+            Assert.Contains(id, await Ler($"api-admin/Service?Nome={nome} 1.0"));
+
+            var usuario = new { id, enableLogonWithCredentials = true, changePassword = true, username = "user", password = "errada" };
+            Assert.Equal(HttpStatusCode.BadRequest, (await Enviar(HttpMethod.Patch, "api-admin/Service/autenticarUsuario", usuario)).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/autenticarUsuario", usuario with { password = "User123" })).StatusCode);
+            var ocupada = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            ocupada.Start();
+            var porta = ((IPEndPoint)ocupada.LocalEndpoint).Port;
+            Assert.NotEqual(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/testarDisponibilidadeHost", new { host = "localhost", port = porta })).StatusCode);
+            ocupada.Stop();
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/testarDisponibilidadeHost", new { host = "localhost", port = porta })).StatusCode);
+
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/instalar", System.Text.Json.JsonDocument.Parse(await Ler($"api-admin/Service/{id}")).RootElement)).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/Service/{id}/atribuirLogonServicos", new { username = "user", password = "User123", changePassword = true, enableLogonWithCredentials = true })).StatusCode);
+            Assert.Contains("obj=" + Environment.MachineName + "\\user", File.ReadAllText(arquivo));
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/Service/{id}/agruparServicos", new { groupName = "Grupo" })).StatusCode);
+            var servico = System.Text.Json.Nodes.JsonNode.Parse(await Ler($"api-admin/Service/{id}"))!;
+            Assert.Equal("Grupo", (string)servico["Group"]!);
+            servico["Arguments"] = "--verbose";
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/Service/{id}", servico)).StatusCode);
+            Assert.Contains("--verbose", await Ler($"api-admin/Service/{id}"));
+
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/validarStatusAtualizacao", id)).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/Service/{id}/atualizarVersao", new { appName = "App", appVersion = "2.0" })).StatusCode);
+            Assert.Contains(nome + " 2.0", await Ler($"api-admin/Service/{id}"));
+            Assert.True(File.Exists(arquivo));
+
+            var log = await (await Enviar(HttpMethod.Get, $"api-admin/Service/{id}/getLog?Mensagem=INSTALADO&Nivel=Information")).Content.ReadAsStringAsync();
+            Assert.Contains("[INSTALADO]", log);
+            Assert.DoesNotContain("[ALTERADO]", log);
+            Assert.Equal("[]", await (await Enviar(HttpMethod.Get, $"api-admin/Service/{id}/getLog?DataInicio={DateTime.Today.AddDays(1):yyyy-MM-dd}")).Content.ReadAsStringAsync());
+            var exportado = await (await Enviar(HttpMethod.Patch, $"api-admin/Service/exportarLogs/text-csv?Mensagem=ALTERADO&DataInicio={DateTime.Today:yyyy-MM-dd}&DataFinal={DateTime.Today:yyyy-MM-dd}", id)).Content.ReadAsStringAsync();
+            Assert.Contains(";WindowServiceRepository;Information;", exportado);
+            Assert.DoesNotContain("[INSTALADO]", exportado);
+
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Delete, $"api-admin/Service/{id}")).StatusCode);
+            Assert.False(File.Exists(arquivo));
+            Assert.DoesNotContain(id, await Ler($"api-admin/Service?Nome={nome} 2.0"));
+        }
+
         private async Task<string> Ler(string rota) => CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, rota)).Content.ReadAsStringAsync());
 
         [Fact]
