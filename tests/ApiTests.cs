@@ -69,13 +69,13 @@ namespace SyteVel.Tests
             Assert.Equal(HttpStatusCode.Created, adicionado.StatusCode);
             var id = adicionado.Headers.Location!.ToString();
             // The screen sends back the service as GET gives it.
-            var servico = System.Text.Json.JsonDocument.Parse(CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/Service/{id}")).Content.ReadAsStringAsync())).RootElement;
+            var servico = System.Text.Json.JsonDocument.Parse(await Ler($"api-admin/Service/{id}")).RootElement;
             var arquivo = Path.Combine(Environment.GetEnvironmentVariable("SYTEVEL_WINDOWS_HOST")!, "services", "INV_" + id);
 
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/instalar", servico)).StatusCode);
             Assert.Contains("status=Stopped", File.ReadAllText(arquivo));
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/iniciar", servico)).StatusCode);
-            var lido = CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/Service/{id}")).Content.ReadAsStringAsync());
+            var lido = await Ler($"api-admin/Service/{id}");
             Assert.Contains("\"Status\":4", lido);
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/parar", servico)).StatusCode);
             Assert.Contains("status=Stopped", File.ReadAllText(arquivo));
@@ -97,17 +97,17 @@ namespace SyteVel.Tests
             Assert.Equal(HttpStatusCode.Created, adicionado.StatusCode);
             var id = adicionado.Headers.Location!.ToString();
 
-            var lista = CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/ServiceConnection?Nome={nome}&Servidor=localhost:30015&ProvedorDb=1")).Content.ReadAsStringAsync());
+            var lista = await Ler($"api-admin/ServiceConnection?Nome={nome}&Servidor=localhost:30015&ProvedorDb=1");
             Assert.Contains(id, lista);
             Assert.DoesNotContain("Senha123", lista);
-            Assert.DoesNotContain(id, CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/ServiceConnection?Nome={nome}&ProvedorDb=0")).Content.ReadAsStringAsync()));
-            Assert.Contains(nome, CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/ServiceConnection/{id}")).Content.ReadAsStringAsync()));
+            Assert.DoesNotContain(id, await Ler($"api-admin/ServiceConnection?Nome={nome}&ProvedorDb=0"));
+            Assert.Contains(nome, await Ler($"api-admin/ServiceConnection/{id}"));
 
             conexao["dbPassword"] = string.Empty;
             conexao["sapUserPassword"] = string.Empty;
             conexao["name"] = nome + "-2";
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/ServiceConnection/{id}", conexao)).StatusCode);
-            Assert.Contains(nome + "-2", CryptoHelper.DecryptString(await (await Enviar(HttpMethod.Get, $"api-admin/ServiceConnection/{id}")).Content.ReadAsStringAsync()));
+            Assert.Contains(nome + "-2", await Ler($"api-admin/ServiceConnection/{id}"));
 
             var servicos = new ServiceLiteDbRepositorio();
             var servico = new Service { Id = Guid.NewGuid().ToString(), ServiceConnectionId = id };
