@@ -1,5 +1,6 @@
 using System.Net;
 using FluentValidation;
+using SyteVel.Client.LiteDbLoggers;
 using SyteVel.Client.ServicesConnection;
 using SyteVel.Services.Domain;
 using SyteVel.Services.Domain.Validations;
@@ -57,6 +58,17 @@ namespace SyteVel.Tests
             Assert.Equal(HttpStatusCode.NotFound, new RecursoNaoEncontradoException("x").ObterHttpStatusDaException());
             Assert.Equal(HttpStatusCode.BadRequest, new ValidationException("x").ObterHttpStatusDaException());
             Assert.Equal(HttpStatusCode.InternalServerError, new Exception("x").ObterHttpStatusDaException());
+        }
+
+        [Fact]
+        public void EventoLog_repository_finds_and_removes_a_log_by_its_id()
+        {
+            var logs = new EventoLogLiteDbRepository(Path.Combine(Path.GetTempPath(), $"sytevel-log-{Guid.NewGuid()}.db"), new ServiceLiteDbRepositorio());
+            logs.Incluir(new EventoLog { Message = "um" });
+            var evento = Assert.Single(logs.ObterTodos());
+            Assert.Equal("um", logs.ObterPorId(evento.Id.ToString()).Message);
+            logs.Remover(evento.Id.ToString());
+            Assert.Empty(logs.ObterTodos());
         }
     }
 }

@@ -24,7 +24,7 @@ namespace SyteVel.Client.LiteDbLoggers
             using (var db = _infraLiteDb.GetDatabase(CaminhoBanco))
             {
                 var col = db.GetCollection<EventoLog>();
-                var eventoLog = col.FindOne(x => x.Id.ToString() == id);
+                var eventoLog = col.FindById(new ObjectId(id));
                 return eventoLog;
             }
         }
@@ -34,7 +34,8 @@ namespace SyteVel.Client.LiteDbLoggers
             using (var db = _infraLiteDb.GetDatabase(CaminhoBanco))
             {
                 var col = db.GetCollection<EventoLog>();
-                var eventoLog = col.FindAll();
+                // Read before the database is disposed; FindAll alone runs only when enumerated.
+                var eventoLog = col.FindAll().ToList();
                 return eventoLog;
             }
         }
@@ -115,7 +116,8 @@ namespace SyteVel.Client.LiteDbLoggers
             using (var db = _infraLiteDb.GetDatabase(CaminhoBanco))
             {
                 var col = db.GetCollection<EventoLog>();
-                col.Delete(id);
+                // The key is stored as an ObjectId, so the id text is turned back into one, as in ObterPorId.
+                col.Delete(new ObjectId(id));
             }
         }
 

@@ -147,7 +147,8 @@ namespace SyteVel.Client.ServicesConnection
             using (var db = _infraLiteDb.GetDatabase(CaminhoBanco))
             {
                 var col = db.GetCollection<ServiceConnection>();
-                var connection = col.FindAll();
+                // Read before the database is disposed; FindAll alone runs only when enumerated.
+                var connection = col.FindAll().ToList();
                 return connection;
             }
         }

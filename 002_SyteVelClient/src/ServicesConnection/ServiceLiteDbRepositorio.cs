@@ -67,7 +67,8 @@ namespace SyteVel.Client.ServicesConnection
             using (var db = _infraLiteDb.GetDatabase(CaminhoBanco))
             {
                 var col = db.GetCollection<Service>();
-                var service = col.FindAll();
+                // Read before the database is disposed; FindAll alone runs only when enumerated.
+                var service = col.FindAll().ToList();
                 return service;
             }
         }
