@@ -1,10 +1,13 @@
 using System.Net;
 using System.Net.Http.Json;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using SyteVel.Client.InfrasLiteDb;
 using SyteVel.Client.ServicesConnection;
 using SyteVel.Services.Domain;
 using SyteVel.Services.Domain.Apps;
+using SyteVel.Services.Infra;
+using SyteVel.Services.Infra.Sbo;
 using Xunit;
 
 namespace SyteVel.Tests
@@ -12,6 +15,7 @@ namespace SyteVel.Tests
     public class ApiTests : IClassFixture<WebApplicationFactory<Program>>
     {
         private readonly HttpClient _client;
+        private readonly WebApplicationFactory<Program> _factory;
         private static readonly Lazy<string> ServidorDeAplicacoes = new(() =>
         {
             var servidor = RemoteApps.ServidorDeAplicacoes.Criar(["--urls", "http://127.0.0.1:0"]);
@@ -28,6 +32,7 @@ namespace SyteVel.Tests
             var sc = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/WindowsHost"));
             Environment.SetEnvironmentVariable("PATH", $"{Environment.GetEnvironmentVariable("PATH")}:{sc}");
             Environment.SetEnvironmentVariable("ServicoDeAplicacoesRemotas", ServidorDeAplicacoes.Value);
+            _factory = factory;
             _client = factory.CreateClient();
         }
 
@@ -36,6 +41,13 @@ namespace SyteVel.Tests
         {
             Assert.Contains("version", await _client.GetStringAsync("api-admin/Apps/versao"));
             Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("api-admin/Service")).StatusCode);
+            // Outside Development an error answer carries no stack trace.
+            var producao = _factory.WithWebHostBuilder(b => b.UseEnvironment("Production")).CreateClient();
+            var request = new HttpRequestMessage(HttpMethod.Get, "api-admin/Service");
+            request.Headers.Authorization = new("Bearer", "x.y.z");
+            var recusa = await (await producao.SendAsync(request)).Content.ReadAsStringAsync();
+            Assert.Contains("Requisi", recusa);
+            Assert.DoesNotContain("stack", recusa);
         }
 
         [Fact]
@@ -93,6 +105,17 @@ namespace SyteVel.Tests
             Assert.Contains("banco de dados", await recusado.Content.ReadAsStringAsync());
             conexao["dbPassword"] = "Senha123";
             Assert.Equal(HttpStatusCode.OK, (await Enviar(HttpMethod.Patch, "api-admin/ServiceConnection/testConnection", conexao)).StatusCode);
+            // A released DI API company is handed out again, not replaced by a new one.
+            var company = SboFactory.GetNew();
+            SboFactory.Release();
+            Assert.Same(company, SboFactory.GetNew());
+            SboFactory.Release();
+            // A connection taken without a transaction is closed when its control is disposed.
+            var controle = new ConnectionControl(new DbConnectionString { DBProvider = 1, DBHost = "localhost:30015", DBName = "SBODEMO", DBUser = "sytevel", DBPassword = "Senha123" });
+            var aberta = controle.DataConnection().Connection;
+            Assert.Equal(System.Data.ConnectionState.Open, aberta.State);
+            controle.Dispose();
+            Assert.Equal(System.Data.ConnectionState.Closed, aberta.State);
             var adicionado = await Enviar(HttpMethod.Post, "api-admin/ServiceConnection", conexao);
             Assert.Equal(HttpStatusCode.Created, adicionado.StatusCode);
             var id = adicionado.Headers.Location!.ToString();
@@ -100,6 +123,7 @@ namespace SyteVel.Tests
             var lista = await Ler($"api-admin/ServiceConnection?Nome={nome}&Servidor=localhost:30015&ProvedorDb=1");
             Assert.Contains(id, lista);
             Assert.DoesNotContain("Senha123", lista);
+            Assert.Contains("\"SAPUserPassword\":\"\"", lista);
             Assert.DoesNotContain(id, await Ler($"api-admin/ServiceConnection?Nome={nome}&ProvedorDb=0"));
             Assert.Contains(nome, await Ler($"api-admin/ServiceConnection/{id}"));
 
@@ -123,21 +147,25 @@ namespace SyteVel.Tests
             var conexao = new ServiceConnection { Id = Guid.NewGuid().ToString(), Name = "conexao-" + Guid.NewGuid() };
             new ServiceConnetionLiteDbRepositorio().Incluir(conexao);
             var nome = "svc-" + Guid.NewGuid();
-            var id = (await Enviar(HttpMethod.Post, "api-admin/Service", new { name = nome + " 1.0", serviceConnectionId = conexao.Id, appName = "App", appVersion = "1.0", appService = "svc" })).Headers.Location!.ToString();
-            var arquivo = Path.Combine(Environment.GetEnvironmentVariable("SYTEVEL_WINDOWS_HOST")!, "services", "INV_" + id);
-            Assert.Contains(id, await Ler($"api-admin/Service?Nome={nome} 1.0"));
-
-            var usuario = new { id, enableLogonWithCredentials = true, changePassword = true, username = "user", password = "errada" };
-            Assert.Equal(HttpStatusCode.BadRequest, (await Enviar(HttpMethod.Patch, "api-admin/Service/autenticarUsuario", usuario)).StatusCode);
-            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/autenticarUsuario", usuario with { password = "User123" })).StatusCode);
             var ocupada = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             ocupada.Start();
             var porta = ((IPEndPoint)ocupada.LocalEndpoint).Port;
             Assert.NotEqual(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/testarDisponibilidadeHost", new { host = "localhost", port = porta })).StatusCode);
             ocupada.Stop();
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/testarDisponibilidadeHost", new { host = "localhost", port = porta })).StatusCode);
+            var id = (await Enviar(HttpMethod.Post, "api-admin/Service", new { name = nome + " 1.0", serviceConnectionId = conexao.Id, appName = "App", appVersion = "1.0", appService = "svc", port = porta })).Headers.Location!.ToString();
+            var arquivo = Path.Combine(Environment.GetEnvironmentVariable("SYTEVEL_WINDOWS_HOST")!, "services", "INV_" + id);
+            Assert.Contains(id, await Ler($"api-admin/Service?Nome={nome} 1.0"));
+
+            var usuario = new { id, enableLogonWithCredentials = true, changePassword = true, username = "user", password = "errada" };
+            Assert.Equal(HttpStatusCode.BadRequest, (await Enviar(HttpMethod.Patch, "api-admin/Service/autenticarUsuario", usuario)).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/autenticarUsuario", usuario with { password = "User123" })).StatusCode);
 
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/instalar", System.Text.Json.JsonDocument.Parse(await Ler($"api-admin/Service/{id}")).RootElement)).StatusCode);
+            // Running, the service listens on its own port, and its updates go through.
+            Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/iniciar", System.Text.Json.JsonDocument.Parse(await Ler($"api-admin/Service/{id}")).RootElement)).StatusCode);
+            ocupada = new System.Net.Sockets.TcpListener(IPAddress.Loopback, porta);
+            ocupada.Start();
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/Service/{id}/atribuirLogonServicos", new { username = "user", password = "User123", changePassword = true, enableLogonWithCredentials = true })).StatusCode);
             Assert.Contains("obj=" + Environment.MachineName + "\\user", File.ReadAllText(arquivo));
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/Service/{id}/agruparServicos", new { groupName = "Grupo" })).StatusCode);
@@ -146,6 +174,7 @@ namespace SyteVel.Tests
             servico["Arguments"] = "--verbose";
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/Service/{id}", servico)).StatusCode);
             Assert.Contains("--verbose", await Ler($"api-admin/Service/{id}"));
+            ocupada.Stop();
 
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Service/validarStatusAtualizacao", id)).StatusCode);
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Put, $"api-admin/Service/{id}/atualizarVersao", new { appName = "App", appVersion = "2.0" })).StatusCode);
@@ -196,6 +225,17 @@ namespace SyteVel.Tests
             }
             Assert.Contains("Hash MD5", await (await Enviar(HttpMethod.Patch, "api-admin/Apps/download", new { id = "agente-1.1" })).Content.ReadAsStringAsync());
             Assert.False(File.Exists(Path.Combine(pasta, "Downloads", "Agente", "1.1", "agente-1.1.zip")));
+            // A package the server does not have is no download, even when the version gives no hash.
+            using (var db = new InfraLiteDb().GetDatabase())
+            {
+                var versoes = db.GetCollection<AplicacaoVersao>();
+                var versao = versoes.FindById("agente-1.1");
+                versao.FileHashMd5 = null;
+                versao.DownloadUrl += ".ausente";
+                versoes.Update(versao);
+            }
+            Assert.NotEqual(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Apps/download", new { id = "agente-1.1" })).StatusCode);
+            Assert.DoesNotContain("agente-1.1", await Ler("api-admin/Apps/instaladas/Agente/versoes?AppStatus=Downloaded"));
 
             Assert.Equal(HttpStatusCode.NoContent, (await Enviar(HttpMethod.Patch, "api-admin/Apps/instalar", new { id = "agente-1.0" })).StatusCode);
             Assert.True(File.Exists(Path.Combine(pasta, "Apps", "Agente", "1.0", "leia-me.txt")));

@@ -5,6 +5,7 @@ using SyteVel.Client.ServicesConnection;
 using SyteVel.Services.Domain;
 using SyteVel.Services.Domain.Validations;
 using SyteVel.Services.Excessoes;
+using SyteVel.Services.Extentions;
 using SyteVel.Services.Extensoes;
 using SyteVel.Services.ProblemDetails;
 using Xunit;
@@ -69,6 +70,19 @@ namespace SyteVel.Tests
             Assert.Equal("um", logs.ObterPorId(evento.Id.ToString()).Message);
             logs.Remover(evento.Id.ToString());
             Assert.Empty(logs.ObterTodos());
+        }
+
+        [Fact]
+        public void Conversions_read_each_row_of_a_single_column_and_parse_nullable_guids_and_enums()
+        {
+            var tabela = new System.Data.DataTable();
+            tabela.Columns.Add("DocEntry", typeof(int));
+            tabela.Rows.Add(7);
+            tabela.Rows.Add(9);
+            Assert.Equal([7, 9], tabela.CreateDataReader().DataReaderMapToIntArray());
+            var guid = Guid.NewGuid();
+            Assert.Equal(guid, guid.ToString().To<Guid?>());
+            Assert.Equal(ServiceProviderEnum.Hana, "Hana".To<ServiceProviderEnum?>());
         }
     }
 }

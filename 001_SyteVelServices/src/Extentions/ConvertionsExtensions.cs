@@ -14,7 +14,7 @@ namespace SyteVel.Services.Extentions
     {
         public static bool IsZeroOrNull(this object pObject)
         {
-            return pObject == null || pObject is 0 || pObject.ToString() == "0.0";
+            return pObject == null || pObject is 0 or 0L or 0d or 0m || pObject.ToString() == "0.0";
         }
 
         public static string RemoveCharacter(this string pValue, string pCharacters, string pNewCharacter)
@@ -26,7 +26,7 @@ namespace SyteVel.Services.Extentions
         {
             if (string.IsNullOrEmpty(pValue)) return pValue;
             if (pKeepSpecialCharacters) return pValue;
-            var simbols = new Dictionary<char, string> { { '&', "&amp;" }, { '<', "&lt;" }, { '>', "&gt;" }, { '"', "&quot;" }, { '\'', "&#39" } };
+            var simbols = new Dictionary<char, string> { { '&', "&amp;" }, { '<', "&lt;" }, { '>', "&gt;" }, { '"', "&quot;" }, { '\'', "&#39;" } };
             foreach (KeyValuePair<char, string> valuePair in simbols)
             {
                 pValue = pValue.Replace(valuePair.Key.ToString(), valuePair.Value);
@@ -81,7 +81,7 @@ namespace SyteVel.Services.Extentions
                 var nullableConverter = new NullableConverter(conversionType);
                 conversionType = nullableConverter.UnderlyingType;
             }
-            else
+            // Guid and enum targets are handled the same whether or not they are nullable.
             {
                 if (conversionType == typeof(Guid))
                 {
@@ -154,7 +154,7 @@ namespace SyteVel.Services.Extentions
             while (dr.Read())
             {
                 fieldCount++;
-                intList.Add(dr.GetInt32(fieldCount));
+                intList.Add(dr.GetInt32(0));
             }
             return intList;
         }

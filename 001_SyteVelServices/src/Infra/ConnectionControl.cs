@@ -45,10 +45,12 @@ namespace SyteVel.Services.Infra
 			{
 				_referenceCount--;
 
-				if (_referenceCount != 0)
+				// A connection taken without StartTrans holds no reference, so the count may fall below zero.
+				if (_referenceCount > 0)
 					return;
 
-				if (_inTransaction)
+				// RollBack also disposes a connection that was opened without a transaction.
+				if (_inTransaction || _dbConnection != null)
 					RollBack();
 			}
 		}

@@ -72,7 +72,9 @@ namespace SyteVel.Services.ProblemDetails {
                 Status = (int)status,
                 Detail = exception.Message
             };
-            problemDetails.Extensions.Add("stack", exception.ToString());
+            // The stack trace reaches the client only in Development; elsewhere the message alone.
+            if (context.RequestServices.GetService<IHostEnvironment>()?.IsDevelopment() == true)
+                problemDetails.Extensions.Add("stack", exception.ToString());
 
 		    if (exception is Raven.Client.Exceptions.ConcurrencyException) {
 			    problemDetails.Extensions.Add("naturezaErro", "concurrency");

@@ -21,11 +21,13 @@ namespace SyteVel.Services.Domain.Apps
 
             //baixo o arquivo diretamente com o url
             var uri = new Uri(aplicacaoVersao.DownloadUrl);
-            var client = new HttpClient
+            using var client = new HttpClient
             {
                 Timeout = TimeSpan.FromMinutes(10)
             };
-            var response = await client.GetAsync(uri);
+            using var response = await client.GetAsync(uri);
+            // An error answer (not found, server error) is no package and is not saved as one.
+            response.EnsureSuccessStatusCode();
             await using var fs = new FileStream(caminhoLocal, FileMode.Create);
             await response.Content.CopyToAsync(fs);
             await fs.DisposeAsync();

@@ -213,7 +213,7 @@ public class WindowServiceConnectionRepository
         {
             query = query.WithServer(filtros.Servidor);
         }
-        // Paging is applied before the results are materialised; afterwards only DBPassword is
+        // Paging is applied before the results are materialised; afterwards both passwords are
         // cleared on each item.
         var response = query.WithPagination(filtros).ToList().Select(x => GetConnectionWithoutPassword(x));
         return response.ToList();
@@ -222,6 +222,7 @@ public class WindowServiceConnectionRepository
     private static ServiceConnection GetConnectionWithoutPassword(ServiceConnection x)
     {
         x.DBPassword = string.Empty;
+        x.SAPUserPassword = string.Empty;
         return x;
     }
     /// <summary>

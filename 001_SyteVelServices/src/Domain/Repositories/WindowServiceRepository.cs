@@ -168,7 +168,7 @@ namespace SyteVel.Services.Domain.Repositories
           // Elevation is a Windows shell verb; elsewhere the SC stand-in runs as it is.
           Verb = OperatingSystem.IsWindows() ? "runas" : string.Empty
         };
-        Process process = Process.Start(processStartInfo);
+        using Process process = Process.Start(processStartInfo);
         // sc is launched elevated through the shell, so its exit code is not checked; failures
         // surface only when the service lookup below fails.
         process.WaitForExit();
@@ -222,7 +222,7 @@ namespace SyteVel.Services.Domain.Repositories
     {
       // A new logger factory is built per call so each entry goes to the log database of this
       // particular service.
-      ILoggerFactory loggerFactory = LoggerFactory.Create((Action<ILoggingBuilder>) (c => c.AddDbLiteProvider<EventoLogLiteDbRepository>(new EventoLogLiteDbRepository(service.BancoDadosLog, this._serviceLiteDbRepositorio), LogLevel.Debug)));
+      using ILoggerFactory loggerFactory = LoggerFactory.Create((Action<ILoggingBuilder>) (c => c.AddDbLiteProvider<EventoLogLiteDbRepository>(new EventoLogLiteDbRepository(service.BancoDadosLog, this._serviceLiteDbRepositorio), LogLevel.Debug)));
       ILogger<WindowServiceRepository> logger = LoggerFactoryExtensions.CreateLogger<WindowServiceRepository>(loggerFactory);
       if (exception != null)
         LoggerExtensions.LogError((ILogger) logger, exception, mensagem, Array.Empty<object>());
@@ -362,7 +362,7 @@ namespace SyteVel.Services.Domain.Repositories
       // ServiceControllerStatus value, e.g. 1 Stopped, 4 Running.
       if (!WindowServiceHelper.IsServiceInstalled(WindowServiceRepository.GetWindowServiceName(x.Id)))
         return 0;
-      ServiceController windowService = WindowServiceHelper.GetWindowService(WindowServiceRepository.GetWindowServiceName(x.Id));
+      using ServiceController windowService = WindowServiceHelper.GetWindowService(WindowServiceRepository.GetWindowServiceName(x.Id));
       return (int) windowService.Status;
     }
 
@@ -373,11 +373,14 @@ namespace SyteVel.Services.Domain.Repositories
       // Update order matters: the stored password is read and encrypted before saving, then
       // decrypted again for the WMI logon change once the record is written.
       this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(service, ApplyTo.Put);
-      this.TestHostAvailability(new TestServiceHostDto()
-      {
-        Host = service.Host,
-        Port = service.Port
-      });
+      // A running service listens on its own port, so its port is checked only when it is not
+      // running or moves to another port.
+      if (WindowServiceRepository.GetStatusBy(service) != 4 || this.GetById(service.Id).Port != service.Port)
+        this.TestHostAvailability(new TestServiceHostDto()
+        {
+          Host = service.Host,
+          Port = service.Port
+        });
       this.AuthenticateUserOnUpdate(service);
       this.SetDefaultValues(service);
       service.BancoDadosLog = this.GetLogName(service);
@@ -446,7 +449,7 @@ namespace SyteVel.Services.Domain.Repositories
         // Elevation is a Windows shell verb; elsewhere the SC stand-in runs as it is.
         Verb = OperatingSystem.IsWindows() ? "runas" : string.Empty
       };
-      Process process = Process.Start(processStartInfo);
+      using Process process = Process.Start(processStartInfo);
       process.WaitForExit();
     }
 

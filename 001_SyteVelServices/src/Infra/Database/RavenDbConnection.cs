@@ -26,7 +26,7 @@ namespace SyteVel.Services.Infra.Database
         private static IDocumentStore CriarStore(DatabaseParam param)
         {
             string[] urls = param.Urls.Split(',').ToArray();
-            var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(param.CertificationPath);
+            var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(param.CertificationPath, param.CertificationPassword);
             var store = new DocumentStore
             {
                 Urls = urls,

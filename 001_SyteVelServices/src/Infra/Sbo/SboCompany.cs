@@ -6,7 +6,7 @@ namespace SyteVel.Services.Infra.Sbo
 {
     public class SboCompany : IDisposable
     {
-        private static bool _disposeOnUsing;
+        private readonly bool _disposeOnUsing;
         public Company Company { get; set; }
         private static readonly ILog Log = LogManager.GetLogger(typeof(SboCompany));
 

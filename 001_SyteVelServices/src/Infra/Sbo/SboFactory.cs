@@ -19,8 +19,10 @@ namespace SyteVel.Services.Infra.Sbo
                     company = FreeCompanies.First();
                     FreeCompanies.Remove(company);
                 }
-
-                company = new CompanyClass();
+                else
+                {
+                    company = new CompanyClass();
+                }
                 Dictionary.Add(managedThreadId, company);
                 return company;
             }
