@@ -42,10 +42,10 @@ namespace SyteVel.Tests
             Assert.Contains("version", await _client.GetStringAsync("api-admin/Apps/versao"));
             Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("api-admin/Service")).StatusCode);
             // Outside Development an error answer carries no stack trace.
-            var producao = _factory.WithWebHostBuilder(b => b.UseEnvironment("Production")).CreateClient();
+            using var producao = _factory.WithWebHostBuilder(b => b.UseEnvironment("Production"));
             var request = new HttpRequestMessage(HttpMethod.Get, "api-admin/Service");
             request.Headers.Authorization = new("Bearer", "x.y.z");
-            var recusa = await (await producao.SendAsync(request)).Content.ReadAsStringAsync();
+            var recusa = await (await producao.CreateClient().SendAsync(request)).Content.ReadAsStringAsync();
             Assert.Contains("Requisi", recusa);
             Assert.DoesNotContain("stack", recusa);
         }

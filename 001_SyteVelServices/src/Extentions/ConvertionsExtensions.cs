@@ -149,11 +149,9 @@ namespace SyteVel.Services.Extentions
         public static List<int> DataReaderMapToIntArray(this IDataReader dr)
         {
             var intList = new List<int>();
-            var fieldCount = 0;
 
             while (dr.Read())
             {
-                fieldCount++;
                 intList.Add(dr.GetInt32(0));
             }
             return intList;

@@ -49,8 +49,8 @@ namespace SyteVel.Services.Infra
 				if (_referenceCount > 0)
 					return;
 
-				// RollBack also disposes a connection that was opened without a transaction.
-				if (_inTransaction || _dbConnection != null)
+				// A transaction always has its connection; RollBack ends either and disposes the connection.
+				if (_dbConnection != null)
 					RollBack();
 			}
 		}
