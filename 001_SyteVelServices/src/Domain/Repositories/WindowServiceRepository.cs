@@ -34,20 +34,20 @@ namespace SyteVel.Services.Domain.Repositories
   public class WindowServiceRepository
   {
     private readonly WindowServiceConnectionRepository _serviceConnectionStorage;
-    private readonly IValidator<SyteVel.Client.ServicesConnection.Service> _validator;
+    private readonly IValidator<Service> _validator;
     private readonly ServicoDeAplicaoes _servicoDeAplicaoes;
     private readonly IServicoDeArquivo _servicoDeArquivo;
-    private readonly RepositorioLiteDb<SyteVel.Client.ServicesConnection.Service> _serviceLiteDbRepositorio;
+    private readonly RepositorioLiteDb<Service> _serviceLiteDbRepositorio;
     public const int NOT_INSTALLED = 0;
     public const string Default_Group = "Geral";
     private const string NOT_FOUND_MESSAGE = "Não existe o serviço [{0}] cadastrado.";
 
     public WindowServiceRepository(
       WindowServiceConnectionRepository serviceConnectionStorage,
-      IValidator<SyteVel.Client.ServicesConnection.Service> validator,
+      IValidator<Service> validator,
       ServicoDeAplicaoes servicoDeAplicaoes,
       IServicoDeArquivo servicoDeArquivo,
-      RepositorioLiteDb<SyteVel.Client.ServicesConnection.Service> serviceLiteDbRepositorio)
+      RepositorioLiteDb<Service> serviceLiteDbRepositorio)
     {
       this._serviceConnectionStorage = serviceConnectionStorage;
       this._validator = validator;
@@ -56,18 +56,17 @@ namespace SyteVel.Services.Domain.Repositories
       this._serviceLiteDbRepositorio = serviceLiteDbRepositorio;
     }
 
-    public SyteVel.Client.ServicesConnection.Service GetBy(string id)
+    public Service GetBy(string id)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
-      return byId;
+      return this.GetById(id);
     }
 
-    private SyteVel.Client.ServicesConnection.Service GetServiceFromConfig(
+    private Service GetServiceFromConfig(
       IConfiguration config)
     {
-      return new SyteVel.Client.ServicesConnection.Service()
+      return new Service()
       {
-        Connection = new SyteVel.Client.ServicesConnection.ServiceConnection()
+        Connection = new ServiceConnection()
         {
           ServerName = config["Connection:DBHost"],
           DBName = config["Connection:DBName"],
@@ -81,7 +80,7 @@ namespace SyteVel.Services.Domain.Repositories
       };
     }
 
-    public void AuthenticateUser(SyteVel.Client.ServicesConnection.Service service)
+    public void AuthenticateUser(Service service)
     {
       if (service.IsNewRecord())
         this.AuthenticateUserOnAdd(service);
@@ -89,40 +88,39 @@ namespace SyteVel.Services.Domain.Repositories
         this.AuthenticateUserOnUpdate(service);
     }
 
-    public List<SyteVel.Client.ServicesConnection.Service> GetAll(ServiceFilters filters)
+    public List<Service> GetAll(ServiceFilters filters)
     {
       using (LiteDatabase database = new InfraLiteDb().GetDatabase())
       {
-        ILiteCollection<SyteVel.Client.ServicesConnection.Service> collection = database.GetCollection<SyteVel.Client.ServicesConnection.Service>();
-        ILiteQueryable<SyteVel.Client.ServicesConnection.Service> source = collection.Query();
+        ILiteCollection<Service> collection = database.GetCollection<Service>();
+        ILiteQueryable<Service> source = collection.Query();
         if (!string.IsNullOrEmpty(filters.Nome?.Trim()))
           source = source.WithName(filters.Nome);
-        IEnumerable<SyteVel.Client.ServicesConnection.Service> list = source.WithPagination<SyteVel.Client.ServicesConnection.Service>(filters).ToList().Select<SyteVel.Client.ServicesConnection.Service, SyteVel.Client.ServicesConnection.Service>((Func<SyteVel.Client.ServicesConnection.Service, SyteVel.Client.ServicesConnection.Service>) (x => WindowServiceRepository.GetServiceWithStatusAndGroup(x)));
-        return list.ToList<SyteVel.Client.ServicesConnection.Service>();
+        return source.WithPagination(filters).ToList().Select(x => WindowServiceRepository.GetServiceWithStatusAndGroup(x)).ToList();
       }
     }
 
-    public void Stop(SyteVel.Client.ServicesConnection.Service service)
+    public void Stop(Service service)
     {
-      this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(service, "stop");
+      this._validator.ValidateAndThrowIfNeeded<Service>(service, "stop");
       try
       {
         WindowServiceHelper.StopService(WindowServiceRepository.GetWindowServiceName(service.Id));
       }
       catch (Exception ex)
       {
-        string str = "Não foi possível parar o serviço [" + service.Name + "]";
-        this.CriarLog(service, str, ex);
-        throw new Exception(str, ex);
+        string mensagem = "Não foi possível parar o serviço [" + service.Name + "]";
+        this.CriarLog(service, mensagem, ex);
+        throw new Exception(mensagem, ex);
       }
     }
 
-    public void Uninstall(SyteVel.Client.ServicesConnection.Service service)
+    public void Uninstall(Service service)
     {
-      this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(service, "uninstall");
+      this._validator.ValidateAndThrowIfNeeded<Service>(service, "uninstall");
       try
       {
-        WindowServiceHelper.UinstallStandAlone(new List<SyteVel.Client.ServicesConnection.ServiceDefinition>()
+        WindowServiceHelper.UinstallStandAlone(new List<ServiceDefinition>()
         {
           this.GetDefinitionBy(service)
         });
@@ -130,30 +128,30 @@ namespace SyteVel.Services.Domain.Repositories
       }
       catch (Exception ex)
       {
-        string str = "Não foi possível desinstalar o serviço [" + service.Name + "]";
-        this.CriarLog(service, str, ex);
-        throw new Exception(str, ex);
+        string mensagem = "Não foi possível desinstalar o serviço [" + service.Name + "]";
+        this.CriarLog(service, mensagem, ex);
+        throw new Exception(mensagem, ex);
       }
     }
 
-    public void Initiate(SyteVel.Client.ServicesConnection.Service service)
+    public void Initiate(Service service)
     {
       try
       {
-        this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(service, "initiate");
+        this._validator.ValidateAndThrowIfNeeded<Service>(service, "initiate");
         WindowServiceHelper.StartService(WindowServiceRepository.GetWindowServiceName(service.Id));
       }
       catch (Exception ex)
       {
-        string str = "Erro ao iniciar o serviço [" + service.Name + "]\n" + ex.Message;
-        this.CriarLog(service, str, ex);
-        throw new Exception(str, ex);
+        string mensagem = "Erro ao iniciar o serviço [" + service.Name + "]\n" + ex.Message;
+        this.CriarLog(service, mensagem, ex);
+        throw new Exception(mensagem, ex);
       }
     }
 
-    public void Install(SyteVel.Client.ServicesConnection.Service service, WindowLoginDto windowLogin)
+    public void Install(Service service, WindowLoginDto windowLogin)
     {
-      this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(service, "install");
+      this._validator.ValidateAndThrowIfNeeded<Service>(service, "install");
       try
       {
         // The stored password is encrypted; it is decrypted here so the logon step after creation
@@ -183,13 +181,13 @@ namespace SyteVel.Services.Domain.Repositories
       }
       catch (Exception ex)
       {
-        string str = "Ocorreu um erro ao instalar o serviço [" + service.Name + "]";
-        this.CriarLog(service, str, ex);
-        throw new Exception(str, ex);
+        string mensagem = "Ocorreu um erro ao instalar o serviço [" + service.Name + "]";
+        this.CriarLog(service, mensagem, ex);
+        throw new Exception(mensagem, ex);
       }
     }
 
-    private static void SetUserLoginInServiceIfNeed(SyteVel.Client.ServicesConnection.Service service)
+    private static void SetUserLoginInServiceIfNeed(Service service)
     {
       if (!service.EnableLogonWithCredentials)
         return;
@@ -207,51 +205,46 @@ namespace SyteVel.Services.Domain.Repositories
         parameters[7] = service.Password;
         // Change returns 0 on success; 22 is reported as an invalid account, any other nonzero
         // value as a general failure.
-        uint num = (uint) managementObject.InvokeMethod("Change", parameters);
-        if (num == 22U)
+        uint retorno = (uint) managementObject.InvokeMethod("Change", parameters);
+        if (retorno == 22U)
           throw new Exception("Usuário inválido");
-        if (num != 0U)
+        if (retorno != 0U)
           throw new Exception("Erro ao atualizar usuário");
       }
     }
 
     private void CriarLog(
-      SyteVel.Client.ServicesConnection.Service service,
+      Service service,
       string mensagem,
       Exception? exception = null)
     {
       // A new logger factory is built per call so each entry goes to the log database of this
       // particular service.
-      using ILoggerFactory loggerFactory = LoggerFactory.Create((Action<ILoggingBuilder>) (c => c.AddDbLiteProvider<EventoLogLiteDbRepository>(new EventoLogLiteDbRepository(service.BancoDadosLog, this._serviceLiteDbRepositorio), LogLevel.Debug)));
-      ILogger<WindowServiceRepository> logger = LoggerFactoryExtensions.CreateLogger<WindowServiceRepository>(loggerFactory);
+      using ILoggerFactory loggerFactory = LoggerFactory.Create(c => c.AddDbLiteProvider(new EventoLogLiteDbRepository(service.BancoDadosLog, this._serviceLiteDbRepositorio), LogLevel.Debug));
+      ILogger<WindowServiceRepository> logger = loggerFactory.CreateLogger<WindowServiceRepository>();
       if (exception != null)
-        LoggerExtensions.LogError((ILogger) logger, exception, mensagem, Array.Empty<object>());
+        logger.LogError(exception, mensagem);
       else
-        LoggerExtensions.LogInformation((ILogger) logger, mensagem, Array.Empty<object>());
+        logger.LogInformation(mensagem);
     }
 
     private static string GetServiceInstallationCommand(
-      SyteVel.Client.ServicesConnection.Service service,
+      Service service,
       WindowLoginDto windowLogin)
     {
       string serviceOptionsCommand = WindowServiceRepository.GetWindowServiceOptionsCommand(service, windowLogin);
-      ServiceDefinition? definition1 = service.Definition;
-      string str1 = definition1 != null ? definition1.ServiceName : (string) null;
-      ServiceDefinition? definition2 = service.Definition;
-      string str2 = definition2 != null ? definition2.ExeServicePath : (string) null;
-      ServiceDefinition? definition3 = service.Definition;
-      string str3 = definition3 != null ? definition3.Arguments : (string) null;
-      string str4 = service.Arguments;
-      ServiceDefinition? definition4 = service.Definition;
+      string? serviceName = service.Definition?.ServiceName;
+      string? exeServicePath = service.Definition?.ExeServicePath;
+      string? definitionArguments = service.Definition?.Arguments;
       // Double quotes in the display name become single quotes and trailing backslashes are
       // removed, since either would end the quoted DisplayName early.
-      string str5 = definition4 != null ? definition4.ViewName?.Replace("\"", "'").TrimEnd('\\') : (string) null;
+      string? displayName = service.Definition?.ViewName?.Replace("\"", "'").TrimEnd('\\');
       // Path, definition arguments and service arguments are joined with single spaces before
       // escaping, so an empty part leaves an extra space in binPath.
-      string binPath = WindowServiceRepository.EscapeQuotedArgument($"{str2} {str3} {str4}");
+      string binPath = WindowServiceRepository.EscapeQuotedArgument($"{exeServicePath} {definitionArguments} {service.Arguments}");
       // Produces "create <name> binPath=\"...\" DisplayName=\"...\" <options>" for sc.exe; sc
       // expects no space before each "=" and one after it.
-      return $"create {str1} " + $"binPath=\"{binPath}\" " + $"DisplayName=\"{str5}\" {serviceOptionsCommand} ";
+      return $"create {serviceName} " + $"binPath=\"{binPath}\" " + $"DisplayName=\"{displayName}\" {serviceOptionsCommand} ";
     }
 
     /// <summary>
@@ -282,7 +275,7 @@ namespace SyteVel.Services.Domain.Repositories
     }
 
     private static string GetWindowServiceOptionsCommand(
-      SyteVel.Client.ServicesConnection.Service service,
+      Service service,
       WindowLoginDto windowLogin)
     {
       StringBuilder stringBuilder = new StringBuilder();
@@ -293,7 +286,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     private static string GetUserWindowCredentialsCommandBy(string username, string password) => string.Empty;
 
-    private static string GetInitializationCommandBy(SyteVel.Client.ServicesConnection.Service service)
+    private static string GetInitializationCommandBy(Service service)
     {
       switch (service.InitializationTypeEnum)
       {
@@ -308,7 +301,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     private static string GetWindowServiceName(string id) => WindowServiceHelper.ServiceNamePrefix + "_" + id;
 
-    private ServiceDefinition GetDefinitionBy(SyteVel.Client.ServicesConnection.Service service)
+    private ServiceDefinition GetDefinitionBy(Service service)
     {
       AplicacaoServico aplicacaoServico = this._servicoDeAplicaoes.ObterServicoAplicacaoPorId(service.AppName, service.AppVersion, service.AppService);
       return new ServiceDefinition()
@@ -322,20 +315,17 @@ namespace SyteVel.Services.Domain.Repositories
 
     private bool PortInUse(int? port)
     {
-      bool flag = false;
+      bool inUse = false;
       foreach (IPEndPoint activeTcpListener in IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners())
       {
-        int port1 = activeTcpListener.Port;
-        int? nullable = port;
-        int valueOrDefault = nullable.GetValueOrDefault();
         // A null port never matches, so a request without a port is always treated as available.
-        if (port1 == valueOrDefault & nullable.HasValue)
+        if (activeTcpListener.Port == port)
         {
-          flag = true;
+          inUse = true;
           break;
         }
       }
-      return flag;
+      return inUse;
     }
 
     /// <summary>
@@ -348,34 +338,34 @@ namespace SyteVel.Services.Domain.Repositories
         throw new Exception($"O host [{request.Host}] com a porta [{request.Port}] não está disponivel");
     }
 
-    private static SyteVel.Client.ServicesConnection.Service GetServiceWithStatusAndGroup(
-      SyteVel.Client.ServicesConnection.Service x)
+    private static Service GetServiceWithStatusAndGroup(
+      Service x)
     {
       x.Status = WindowServiceRepository.GetStatusBy(x);
-      x.Group = string.IsNullOrEmpty(x.Group) ? "Geral" : x.Group;
+      x.Group = string.IsNullOrEmpty(x.Group) ? Default_Group : x.Group;
       return x;
     }
 
-    private static int GetStatusBy(SyteVel.Client.ServicesConnection.Service x)
+    private static int GetStatusBy(Service x)
     {
       // An uninstalled service reports 0 (NOT_INSTALLED); otherwise the status is the
       // ServiceControllerStatus value, e.g. 1 Stopped, 4 Running.
       if (!WindowServiceHelper.IsServiceInstalled(WindowServiceRepository.GetWindowServiceName(x.Id)))
-        return 0;
+        return NOT_INSTALLED;
       using ServiceController windowService = WindowServiceHelper.GetWindowService(WindowServiceRepository.GetWindowServiceName(x.Id));
       return (int) windowService.Status;
     }
 
     public void Update(
-      SyteVel.Client.ServicesConnection.Service service,
+      Service service,
       WindowLoginDto windowLogin)
     {
       // Update order matters: the stored password is read and encrypted before saving, then
       // decrypted again for the WMI logon change once the record is written.
-      this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(service, ApplyTo.Put);
+      this._validator.ValidateAndThrowIfNeeded<Service>(service, ApplyTo.Put);
       // A running service listens on its own port, so its port is checked only when it is not
       // running or moves to another port.
-      if (WindowServiceRepository.GetStatusBy(service) != 4 || this.GetById(service.Id).Port != service.Port)
+      if (WindowServiceRepository.GetStatusBy(service) != (int) ServiceControllerStatus.Running || this.GetById(service.Id).Port != service.Port)
         this.TestHostAvailability(new TestServiceHostDto()
         {
           Host = service.Host,
@@ -386,7 +376,7 @@ namespace SyteVel.Services.Domain.Repositories
       service.BancoDadosLog = this.GetLogName(service);
       // Status comes from SetDefaultValues, so sc config only runs when the Windows service
       // exists.
-      if (service.Status != 0)
+      if (service.Status != NOT_INSTALLED)
         this.UpdateWindowServiceBy(service, windowLogin);
       // Without logon credentials the account fields are cleared before saving so no stale
       // password remains in the record.
@@ -401,25 +391,24 @@ namespace SyteVel.Services.Domain.Repositories
       this.CriarLog(service, "Serviço " + service.Name + " [ALTERADO]");
     }
 
-    private string GetLogName(SyteVel.Client.ServicesConnection.Service service)
+    private string GetLogName(Service service)
     {
       using (LiteDatabase database = new InfraLiteDb().GetDatabase())
       {
         ILiteCollection<AplicacaoVersao> collection = database.GetCollection<AplicacaoVersao>();
-        AplicacaoVersao aplicacaoVersao = collection.Find((Expression<Func<AplicacaoVersao, bool>>) (s => s.AppName == service.AppName && s.AppVersion == service.AppVersion)).FirstOrDefault<AplicacaoVersao>();
-        string nomeDoLogDoServico = this._servicoDeArquivo.ObterNomeDoLogDoServico(aplicacaoVersao, service);
-        return nomeDoLogDoServico;
+        AplicacaoVersao aplicacaoVersao = collection.Find(s => s.AppName == service.AppName && s.AppVersion == service.AppVersion).FirstOrDefault();
+        return this._servicoDeArquivo.ObterNomeDoLogDoServico(aplicacaoVersao, service);
       }
     }
 
-    private void SetDefaultValues(SyteVel.Client.ServicesConnection.Service service)
+    private void SetDefaultValues(Service service)
     {
       service.Password = this.GetEncryptedPasswordBy(service);
       service.Status = WindowServiceRepository.GetStatusBy(service);
     }
 
     private void ResetServiceCredentialsIfNecessary(
-      SyteVel.Client.ServicesConnection.Service service)
+      Service service)
     {
       if (service.EnableLogonWithCredentials)
         return;
@@ -427,7 +416,7 @@ namespace SyteVel.Services.Domain.Repositories
       service.Password = string.Empty;
     }
 
-    private void AuthenticateUserOnUpdate(SyteVel.Client.ServicesConnection.Service service)
+    private void AuthenticateUserOnUpdate(Service service)
     {
       if (!service.EnableLogonWithCredentials)
         return;
@@ -437,7 +426,7 @@ namespace SyteVel.Services.Domain.Repositories
     }
 
     private void UpdateWindowServiceBy(
-      SyteVel.Client.ServicesConnection.Service service,
+      Service service,
       WindowLoginDto windowLogin)
     {
       StringBuilder stringBuilder = new StringBuilder();
@@ -453,9 +442,9 @@ namespace SyteVel.Services.Domain.Repositories
       process.WaitForExit();
     }
 
-    public void Add(SyteVel.Client.ServicesConnection.Service service)
+    public void Add(Service service)
     {
-      this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(service, ApplyTo.Post);
+      this._validator.ValidateAndThrowIfNeeded<Service>(service, ApplyTo.Post);
       this.TestHostAvailability(new TestServiceHostDto()
       {
         Host = service.Host,
@@ -465,13 +454,13 @@ namespace SyteVel.Services.Domain.Repositories
       service.BancoDadosLog = this.GetLogName(service);
       // The id is assigned after validation and the log name lookup, so neither can rely on it.
       service.Id = Guid.NewGuid().ToString();
-      service.CreationDate = new DateTime?(DateTime.Now);
+      service.CreationDate = DateTime.Now;
       this.ResetServiceCredentialsIfNecessary(service);
       this._serviceLiteDbRepositorio.Incluir(service);
       this.CriarLog(service, "Serviço " + service.Name + " [CRIADO]");
     }
 
-    private void AuthenticateUserOnAdd(SyteVel.Client.ServicesConnection.Service service)
+    private void AuthenticateUserOnAdd(Service service)
     {
       if (!service.EnableLogonWithCredentials)
         return;
@@ -480,24 +469,24 @@ namespace SyteVel.Services.Domain.Repositories
       service.Password = CryptoHelper.EncryptString(service.Password);
     }
 
-    private SyteVel.Client.ServicesConnection.Service GetById(string id)
+    private Service GetById(string id)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this._serviceLiteDbRepositorio.ObterPorId(id);
-      if ((object) byId == null)
-        throw new Exception(string.Format("Não existe o serviço [{0}] cadastrado.", (object) id));
+      Service byId = this._serviceLiteDbRepositorio.ObterPorId(id);
+      if (byId == null)
+        throw new Exception(string.Format(NOT_FOUND_MESSAGE, id));
       return WindowServiceRepository.GetServiceWithStatusAndGroup(byId);
     }
 
     public void Delete(string id)
     {
-      this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(new SyteVel.Client.ServicesConnection.Service()
+      this._validator.ValidateAndThrowIfNeeded<Service>(new Service()
       {
         Id = id
       }, ApplyTo.Delete);
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
+      Service byId = this.GetById(id);
       // An installed service is uninstalled before its record and log folder are removed; a failed
       // uninstall throws and leaves the record in place.
-      if (byId.Status != 0)
+      if (byId.Status != NOT_INSTALLED)
         this.Uninstall(byId);
       string logPathBy = LogConfiguration.GetLogPathBy(byId.Name);
       if (Directory.Exists(logPathBy))
@@ -506,19 +495,18 @@ namespace SyteVel.Services.Domain.Repositories
       this.CriarLog(byId, "Serviço " + byId.Name + " [REMOVIDO]");
     }
 
-    private SyteVel.Client.ServicesConnection.Service GetOnlyServiceBy(string id)
+    private Service GetOnlyServiceBy(string id)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
-      return byId;
+      return this.GetById(id);
     }
 
-    private SyteVel.Client.ServicesConnection.Service? GetServiceBy(string? id)
+    private Service? GetServiceBy(string? id)
     {
       try
       {
         if (string.IsNullOrEmpty(id))
           return null;
-        SyteVel.Client.ServicesConnection.Service onlyServiceBy = this.GetOnlyServiceBy(id);
+        Service onlyServiceBy = this.GetOnlyServiceBy(id);
         onlyServiceBy.Connection = this._serviceConnectionStorage.GetBy(onlyServiceBy.ServiceConnectionId, true);
         return onlyServiceBy;
       }
@@ -528,7 +516,7 @@ namespace SyteVel.Services.Domain.Repositories
       }
     }
 
-    public SyteVel.Client.ServicesConnection.ServiceConnection GetServiceConnectionBy(
+    public ServiceConnection GetServiceConnectionBy(
       IConfiguration config)
     {
       // Without a current session service id, the connection settings fall back to the
@@ -536,50 +524,50 @@ namespace SyteVel.Services.Domain.Repositories
       return (this.GetServiceBy(WebConfiguration.GetCurrentServiceSessionId()) ?? this.GetServiceFromConfig(config)).Connection;
     }
 
-    private string GetEncryptedPasswordBy(SyteVel.Client.ServicesConnection.Service service)
+    private string GetEncryptedPasswordBy(Service service)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(service.Id);
+      Service byId = this.GetById(service.Id);
       return service.ChangePassword ? CryptoHelper.EncryptString(service.Password) : byId.Password;
     }
 
     private string GetDecryptedDbPasswordBy(string id)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
+      Service byId = this.GetById(id);
       return CryptoHelper.DecryptString(byId.Password);
     }
 
     public List<EventoLog> GetLog(string id, FiltroEventoLog filtros)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
+      Service byId = this.GetById(id);
       ILiteQueryable<EventoLog> withFilters = this.GetQueryLogWithFilters(filtros, byId);
       // A missing or non-positive Limite returns every entry, newest first; otherwise only that
       // many of the newest.
-      List<EventoLog> list = (filtros.Limite ?? 0) <= 0 ? ((ILiteQueryableResult<EventoLog>) withFilters.OrderByDescending<DateTime>((Expression<Func<EventoLog, DateTime>>) (x => x.CreatedTime))).ToList() : ((ILiteQueryableResult<EventoLog>) withFilters.OrderByDescending<DateTime>((Expression<Func<EventoLog, DateTime>>) (x => x.CreatedTime))).Limit(filtros.Limite.GetValueOrDefault()).ToList();
+      List<EventoLog> list = (filtros.Limite ?? 0) <= 0 ? withFilters.OrderByDescending(x => x.CreatedTime).ToList() : withFilters.OrderByDescending(x => x.CreatedTime).Limit(filtros.Limite.GetValueOrDefault()).ToList();
       // Only the last dotted segment of the category is kept, e.g. "A.B.WindowServiceRepository"
       // becomes "WindowServiceRepository".
-      list.ForEach((Action<EventoLog>) (l => l.Category = l.Category.Split('.').LastOrDefault<string>() ?? ""));
+      list.ForEach(l => l.Category = l.Category.Split('.').LastOrDefault() ?? "");
       return list;
     }
 
     private ILiteQueryable<EventoLog> GetQueryLogWithFilters(
       FiltroEventoLog filtros,
-      SyteVel.Client.ServicesConnection.Service service)
+      Service service)
     {
       ILiteQueryable<EventoLog> queryable = new EventoLogLiteDbRepository(service.BancoDadosLog, this._serviceLiteDbRepositorio).ObterQuery();
       if (!string.IsNullOrEmpty(filtros.Nivel))
-        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.LogLevel == filtros.Nivel));
+        queryable = queryable.Where(x => x.LogLevel == filtros.Nivel);
       if (!string.IsNullOrEmpty(filtros.Mensagem))
-        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.Message.Contains(filtros.Mensagem)));
+        queryable = queryable.Where(x => x.Message.Contains(filtros.Mensagem));
       // Dates compare on the calendar day: from the start of the first day to the last moment (LastHour) of the
       // final day. Both bounds are worked out here, so the LiteDB query compares stored times with plain values.
       DateTime inicio = filtros.DataInicio.GetValueOrDefault().Date;
       DateTime fim = filtros.DataFinal.GetValueOrDefault().LastHour();
       if (filtros.DataInicio.HasValue && filtros.DataFinal.HasValue)
-        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime >= inicio && x.CreatedTime <= fim));
+        queryable = queryable.Where(x => x.CreatedTime >= inicio && x.CreatedTime <= fim);
       else if (filtros.DataInicio.HasValue)
-        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime >= inicio));
+        queryable = queryable.Where(x => x.CreatedTime >= inicio);
       else if (filtros.DataFinal.HasValue)
-        queryable = queryable.Where((Expression<Func<EventoLog, bool>>) (x => x.CreatedTime <= fim));
+        queryable = queryable.Where(x => x.CreatedTime <= fim);
       return queryable;
     }
 
@@ -588,7 +576,7 @@ namespace SyteVel.Services.Domain.Repositories
       AplicacaoVersao aplicacaoVersao,
       WindowLoginDto windowLoginDto)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
+      Service byId = this.GetById(id);
       // Nothing happens when the service already points at the requested application version.
       if (byId.AppName == aplicacaoVersao.AppName && byId.AppVersion == aplicacaoVersao.AppVersion)
         return;
@@ -600,23 +588,23 @@ namespace SyteVel.Services.Domain.Repositories
       byId.AppVersion = aplicacaoVersao.AppVersion;
       // Status 0 means not installed, so only the record changes; otherwise the service is stopped
       // if needed, reinstalled, and restarted only if it was running (4).
-      if (statusBy == 0)
+      if (statusBy == NOT_INSTALLED)
       {
         this.Update(byId, windowLoginDto);
       }
       else
       {
-        if (statusBy != 1)
+        if (statusBy != (int) ServiceControllerStatus.Stopped)
         {
           this.Stop(byId);
           // Status is forced to Stopped so the Update call below reconfigures the installed
           // service.
-          byId.Status = 1;
+          byId.Status = (int) ServiceControllerStatus.Stopped;
         }
         this.Uninstall(byId);
         this.Update(byId, windowLoginDto);
         this.Install(byId, windowLoginDto);
-        if (statusBy != 4)
+        if (statusBy != (int) ServiceControllerStatus.Running)
           return;
         // The record is reloaded so Initiate sees the saved values and the current status.
         byId = this.GetById(byId.Id);
@@ -626,22 +614,19 @@ namespace SyteVel.Services.Domain.Repositories
 
     public void ValidarStatusAtualizacao(string serviceId)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(serviceId);
-      this._validator.ValidateAndThrowIfNeeded<SyteVel.Client.ServicesConnection.Service>(byId, "updateVersion");
+      Service byId = this.GetById(serviceId);
+      this._validator.ValidateAndThrowIfNeeded<Service>(byId, "updateVersion");
     }
 
-    public byte[] ExportLog(SyteVel.Client.ServicesConnection.Service service, string type, FiltroEventoLog filtros)
+    public byte[] ExportLog(Service service, string type, FiltroEventoLog filtros)
     {
       List<EventoLog> log = this.GetLog(service.Id, filtros);
-      if (log == null || !log.Any<EventoLog>())
-      {
-        string str = "Nenhum log encontrado para o serviço [" + service.Name + "]";
-        throw new Exception(str);
-      }
+      if (log == null || !log.Any())
+        throw new Exception("Nenhum log encontrado para o serviço [" + service.Name + "]");
       // A type containing "csv" gives semicolon-separated fields; any other gives two spaces.
       string separator = type.Contains("csv") ? ";" : "  ";
       StringBuilder sb = new StringBuilder();
-      log.ForEach((Action<EventoLog>) (log => sb.AppendLine(log.CreatedTime.ToString() + separator + log.Category + separator + log.LogLevel + separator + log.Message)));
+      log.ForEach(log => sb.AppendLine(log.CreatedTime.ToString() + separator + log.Category + separator + log.LogLevel + separator + log.Message));
       // Output is Latin-1, so characters outside that range are written as "?".
       return Encoding.GetEncoding("ISO-8859-1").GetBytes(sb.ToString());
     }
@@ -651,7 +636,7 @@ namespace SyteVel.Services.Domain.Repositories
       Aplicacaologon aplicacaoLogon,
       WindowLoginDto windowLoginDto)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
+      Service byId = this.GetById(id);
       byId.Password = this.GetDecryptedDbPasswordBy(id);
       // The comparison uses the decrypted stored password; unchanged credentials skip the update.
       if (byId.Username == aplicacaoLogon.Username && byId.Password == aplicacaoLogon.Password)
@@ -665,7 +650,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     public void UpdateGroupServices(string id, string group, WindowLoginDto windowLoginDto)
     {
-      SyteVel.Client.ServicesConnection.Service byId = this.GetById(id);
+      Service byId = this.GetById(id);
       if (byId.Group == group)
         return;
       byId.Group = group;
