@@ -3,7 +3,7 @@
  */
 namespace SyteVel.Services.Domain.Exceptions
 {
-    public enum ExceptionType1
+    public enum ExceptionType
     {
         Success,
         Error,
