@@ -81,16 +81,15 @@ namespace SyteVel.Services.Extentions
                 var nullableConverter = new NullableConverter(conversionType);
                 conversionType = nullableConverter.UnderlyingType;
             }
+
             // Guid and enum targets are handled the same whether or not they are nullable.
+            if (conversionType == typeof(Guid))
             {
-                if (conversionType == typeof(Guid))
-                {
-                    return new Guid(value.ToString() ?? string.Empty);
-                }
-                if (conversionType.IsEnum && value is string stringValue)
-                {
-                    return Enum.Parse(conversionType, stringValue);
-                }
+                return new Guid(value.ToString() ?? string.Empty);
+            }
+            if (conversionType.IsEnum && value is string stringValue)
+            {
+                return Enum.Parse(conversionType, stringValue);
             }
 
             if ((value is string or null or DBNull) &&

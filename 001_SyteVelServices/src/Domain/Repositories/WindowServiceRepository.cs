@@ -102,7 +102,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     public void Stop(Service service)
     {
-      this._validator.ValidateAndThrowIfNeeded<Service>(service, "stop");
+      this._validator.ValidateAndThrowIfNeeded(service, "stop");
       try
       {
         WindowServiceHelper.StopService(WindowServiceRepository.GetWindowServiceName(service.Id));
@@ -117,7 +117,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     public void Uninstall(Service service)
     {
-      this._validator.ValidateAndThrowIfNeeded<Service>(service, "uninstall");
+      this._validator.ValidateAndThrowIfNeeded(service, "uninstall");
       try
       {
         WindowServiceHelper.UinstallStandAlone(new List<ServiceDefinition>()
@@ -138,7 +138,7 @@ namespace SyteVel.Services.Domain.Repositories
     {
       try
       {
-        this._validator.ValidateAndThrowIfNeeded<Service>(service, "initiate");
+        this._validator.ValidateAndThrowIfNeeded(service, "initiate");
         WindowServiceHelper.StartService(WindowServiceRepository.GetWindowServiceName(service.Id));
       }
       catch (Exception ex)
@@ -151,7 +151,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     public void Install(Service service, WindowLoginDto windowLogin)
     {
-      this._validator.ValidateAndThrowIfNeeded<Service>(service, "install");
+      this._validator.ValidateAndThrowIfNeeded(service, "install");
       try
       {
         // The stored password is encrypted; it is decrypted here so the logon step after creation
@@ -362,7 +362,7 @@ namespace SyteVel.Services.Domain.Repositories
     {
       // Update order matters: the stored password is read and encrypted before saving, then
       // decrypted again for the WMI logon change once the record is written.
-      this._validator.ValidateAndThrowIfNeeded<Service>(service, ApplyTo.Put);
+      this._validator.ValidateAndThrowIfNeeded(service, ApplyTo.Put);
       // A running service listens on its own port, so its port is checked only when it is not
       // running or moves to another port.
       if (WindowServiceRepository.GetStatusBy(service) != (int) ServiceControllerStatus.Running || this.GetById(service.Id).Port != service.Port)
@@ -444,7 +444,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     public void Add(Service service)
     {
-      this._validator.ValidateAndThrowIfNeeded<Service>(service, ApplyTo.Post);
+      this._validator.ValidateAndThrowIfNeeded(service, ApplyTo.Post);
       this.TestHostAvailability(new TestServiceHostDto()
       {
         Host = service.Host,
@@ -479,7 +479,7 @@ namespace SyteVel.Services.Domain.Repositories
 
     public void Delete(string id)
     {
-      this._validator.ValidateAndThrowIfNeeded<Service>(new Service()
+      this._validator.ValidateAndThrowIfNeeded(new Service()
       {
         Id = id
       }, ApplyTo.Delete);
@@ -615,7 +615,7 @@ namespace SyteVel.Services.Domain.Repositories
     public void ValidarStatusAtualizacao(string serviceId)
     {
       Service byId = this.GetById(serviceId);
-      this._validator.ValidateAndThrowIfNeeded<Service>(byId, "updateVersion");
+      this._validator.ValidateAndThrowIfNeeded(byId, "updateVersion");
     }
 
     public byte[] ExportLog(Service service, string type, FiltroEventoLog filtros)
