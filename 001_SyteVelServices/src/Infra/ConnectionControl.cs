@@ -15,7 +15,6 @@ namespace SyteVel.Services.Infra
 		private int _referenceCount;
 
 		private object LockObject { get; } = new object();
-		private bool _inTransaction = false;
 
 		public IConnectionControl StartTrans(string dbName = null)
 		{
@@ -29,7 +28,6 @@ namespace SyteVel.Services.Infra
 					_transactionScope = _dbConnection.BeginTransaction();
 				}
 
-				_inTransaction = true;
 				return this;
 			}
 		}
@@ -62,7 +60,6 @@ namespace SyteVel.Services.Infra
 				if (_referenceCount > 1)
 					return;
 
-				_inTransaction = false;
 				_transactionScope?.Commit();
 				_transactionScope?.Dispose();
 
@@ -127,7 +124,6 @@ namespace SyteVel.Services.Infra
 			_transactionScope?.Rollback();
 			_transactionScope?.Dispose();
 			_transactionScope = null;
-			_inTransaction = false;
 			_dbConnection?.Dispose();
 			_dbConnection = null;
 		}
